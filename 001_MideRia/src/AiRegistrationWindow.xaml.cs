@@ -282,7 +282,7 @@ namespace MideRia
 
                 switch (result.rtn)
                 {
-                    case Reg.ActiveRtn.OK:
+                    case Reg.ActiveRtn.SUCCESS:
                         Logger.WriteLog(LOG_SUB_FUNC, LOG_LEVEL.LL_NORMAL_LOG, "Registration succeeded.");
                         MessageBox.Show(Properties.Resources.AiRegMsgSuccess, Properties.Resources.AiRegWindowTitle, MessageBoxButton.OK, MessageBoxImage.Information);
 
@@ -296,7 +296,7 @@ namespace MideRia
                         Close();
                         break;
 
-                    case Reg.ActiveRtn.SERVER_RESPONSE_UNKNOWN_EXCEPTION:
+                    case Reg.ActiveRtn.UNKNOWEXCEPTION:
                         Logger.WriteLog(LOG_SUB_FUNC, LOG_LEVEL.LL_SERIOUS_ERROR, "Registration unknown exception: " + result.msg);
                         // The service message is shown as is when present; otherwise the generic
                         // failure text is used with "UNKNOWN" as its detail.
@@ -314,17 +314,17 @@ namespace MideRia
                         MessageBox.Show(string.Format(Properties.Resources.AiRegMsgFailedWithDetail, "SERVER_FAIL"), Properties.Resources.AiRegWindowTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                         break;
 
-                    case Reg.ActiveRtn.CONNECT_TO_SERVER_TIMEOUT:
+                    case Reg.ActiveRtn.CONNECT_TIMEOUT:
                         Logger.WriteLog(LOG_SUB_FUNC, LOG_LEVEL.LL_SERIOUS_ERROR, "Registration failed: connect timeout.");
                         MessageBox.Show(Properties.Resources.AiRegMsgConnectTimeout, Properties.Resources.AiRegWindowTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                         break;
 
-                    case Reg.ActiveRtn.SN_INVALID:
+                    case Reg.ActiveRtn.SN_NOT_VAILDATE:
                         Logger.WriteLog(LOG_SUB_FUNC, LOG_LEVEL.LL_SERIOUS_ERROR, "Registration failed: serial number invalid.");
                         MessageBox.Show(Properties.Resources.AiRegMsgSnInvalid, Properties.Resources.AiRegWindowTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                         break;
 
-                    case Reg.ActiveRtn.SN_REGISTED_BY_OTHER:
+                    case Reg.ActiveRtn.SN_HAS_REGISTER_BY_OTHER:
                         Logger.WriteLog(LOG_SUB_FUNC, LOG_LEVEL.LL_SERIOUS_ERROR, "Registration failed: serial number already registered by other user.");
                         MessageBox.Show(Properties.Resources.AiRegMsgSnRegisteredByOther, Properties.Resources.AiRegWindowTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                         break;

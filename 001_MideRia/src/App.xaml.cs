@@ -51,6 +51,8 @@ namespace MideRia
                 // receives a pipe client.
                 StartParentProcessMonitor(parentPid);
 
+                // Pipe events name languages through Languages, so it is set up before the pipe starts.
+                Translate.Languages.InitLanguages();
                 pipeServer = new PipeServer();
                 pipeServer.ClientConnected += PipeServer_ClientConnected;
                 pipeServer.MessageReceived += OnPipeMessage;

@@ -92,7 +92,7 @@ namespace MideRia.Connect
 
             if (string.IsNullOrEmpty(GlobalEvent.UsbSerial))
             {
-                MessageBox.Show(this, Resources.MsgSerialNotFound, Resources.TitleMessage, MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show(this, Properties.Resources.MsgSerialNotFound, Properties.Resources.TitleMessage, MessageBoxButton.OK, MessageBoxImage.Information);
                 Success = false;
                 Close();
                 return;
@@ -100,12 +100,12 @@ namespace MideRia.Connect
 
             if (!Win32.IsConnectedToInternet())
             {
-                MessageBox.Show(this, Resources.MsgCheckInternetOnConnect, Resources.TitleMessage, MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show(this, Properties.Resources.MsgCheckInternetOnConnect, Properties.Resources.TitleMessage, MessageBoxButton.OK, MessageBoxImage.Information);
                 Close();
                 return;
             } 
 
-            lableSerial.Content = Resources.ConnectVoiceId + GlobalEvent.UsbSerial;
+            lableSerial.Content = Properties.Resources.ConnectVoiceId + GlobalEvent.UsbSerial;
 
             WpsGoClient.ServerConnected += WpsGoClient_ServerConnected;
             WpsGoClient.Paired += WpsGoClient_Paired;
@@ -154,7 +154,7 @@ namespace MideRia.Connect
         {
             if (!Win32.IsConnectedToInternet())
             {
-                EnableConnectOnUi(Resources.MsgCheckInternetOnConnect);
+                EnableConnectOnUi(Properties.Resources.MsgCheckInternetOnConnect);
                 return;
             }
 
@@ -282,7 +282,7 @@ namespace MideRia.Connect
             var pairSuccess = await WpsGoClient.RequestPair();
             if (!pairSuccess)
             {
-                EnableConnectOnUi(Resources.MsgDisconnected);
+                EnableConnectOnUi(Properties.Resources.MsgDisconnected);
             }
         }
 
@@ -294,7 +294,7 @@ namespace MideRia.Connect
             var findSuccess = await WpsGoClient.RequestFind();
             if (!findSuccess)
             {
-                EnableConnectOnUi(Resources.MsgDisconnected);
+                EnableConnectOnUi(Properties.Resources.MsgDisconnected);
             }
         }
 
@@ -345,7 +345,7 @@ namespace MideRia.Connect
                     }
                     else
                     {
-                        EnableConnectOnUi(Resources.MsgDisconnected);
+                        EnableConnectOnUi(Properties.Resources.MsgDisconnected);
                     }
                 }
             }
@@ -403,7 +403,7 @@ namespace MideRia.Connect
             isPaired = false;
             timeoutTimer.Stop();
 
-            var msg = Resources.MsgDisconnected;
+            var msg = Properties.Resources.MsgDisconnected;
             if (e != EventArgs.Empty) EnableConnectOnUi(msg);
             GlobalEvent.CurrentConnectType = ConnectType.None;
 
@@ -421,7 +421,7 @@ namespace MideRia.Connect
 
         private void WpsGoClient_ServerDisconnected(object? sender, MessageArgs e)
         {
-            var msg = Resources.MsgDisconnected;
+            var msg = Properties.Resources.MsgDisconnected;
             EnableConnectOnUi(msg);
             GlobalEvent.CurrentConnectType = ConnectType.None;
             isRegistered = false;
@@ -506,7 +506,7 @@ namespace MideRia.Connect
                 EnableConnectOnUi(null);
                 isRegistered = false;
                 isPaired = false;
-                MessageBox.Show(this, Resources.MsgConnectTimeout, Resources.TitleMessage, MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show(this, Properties.Resources.MsgConnectTimeout, Properties.Resources.TitleMessage, MessageBoxButton.OK, MessageBoxImage.Information);
                 BackToFirstPage();
             }
         }
@@ -539,7 +539,7 @@ namespace MideRia.Connect
                     btnRetry.IsEnabled = true;
                     if (!string.IsNullOrEmpty(errorMessage))
                     {
-                        MessageBox.Show(this, errorMessage, Resources.TitleMessage, MessageBoxButton.OK, MessageBoxImage.Information);
+                        MessageBox.Show(this, errorMessage, Properties.Resources.TitleMessage, MessageBoxButton.OK, MessageBoxImage.Information);
                         if (qrControl.Visibility == Visibility.Visible)
                         {
                             BackToFirstPage();
@@ -564,7 +564,7 @@ namespace MideRia.Connect
         {
             Dispatcher.Invoke(() =>
             {
-                var result = MessageBox.Show(Resources.MsgPcNeedUpdate, Resources.TitleMessage, MessageBoxButton.OK, MessageBoxImage.Information);
+                var result = MessageBox.Show(Properties.Resources.MsgPcNeedUpdate, Properties.Resources.TitleMessage, MessageBoxButton.OK, MessageBoxImage.Information);
                 Utility.GoURL(SystemInfo.DownloadURL, null);
                 Close();
             });

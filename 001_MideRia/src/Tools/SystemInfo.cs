@@ -8,8 +8,6 @@ using Microsoft.Win32;
 using System.IO;
 using System.Diagnostics;
 using System.Globalization;
-using Sollano.Bridge.Interface;
-using Sollano.Bridge;
 using System.Windows.Controls;
 using QRCoder;
 using Path = System.IO.Path;
