@@ -4,7 +4,7 @@ namespace PPAIJRReg
 {
     public class PPMisc
     {
-        public static Encoding DefaultEncoding = Encoding.GetEncoding("big5");
+        public static Encoding DefaultEncoding = CodePagesEncodingProvider.Instance.GetEncoding("big5");
         private int Hex2Value(char wOne)
         {
             if (wOne >= '0' && wOne <= '9') return wOne - '0';

@@ -37,6 +37,10 @@ namespace PPAIJRReg
 
         private static PPMisc _misc = new PPMisc();
 
+        // Licence server URL: PPAIJRREG_SERVER_URL when set, else the vendor's server.
+        public static string ServerUrl = Environment.GetEnvironmentVariable("PPAIJRREG_SERVER_URL") is string url && url.Length > 0
+            ? url : "http://sw-license.vendor.example/Register/PPRManage.dll?v=100&dt=YOUR_DT_TOKEN";
+
         public enum ActiveRtn
         {
             SUCCESS = 0,
@@ -131,7 +135,7 @@ namespace PPAIJRReg
         {
             try
             {
-                string tmpUrl = "http://sw-license.vendor.example/Register/PPRManage.dll?v=100&dt=YOUR_DT_TOKEN";
+                string tmpUrl = ServerUrl;
                 Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
                 var deviceType = DeviceType.Windows;
                 int value = (int)deviceType;
@@ -164,11 +168,11 @@ namespace PPAIJRReg
             }
         }
 
-        public static async Task<(ActiveRtn, string)> Active(string SNID, string email, string telphone)
+        public static async Task<(ActiveRtn rtn, string msg)> Active(string SNID, string email, string telphone)
         {
             try
             {
-                string tmpUrl = "http://sw-license.vendor.example/Register/PPRManage.dll?v=100&dt=YOUR_DT_TOKEN";
+                string tmpUrl = ServerUrl;
                 Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 
                 var deviceType = DeviceType.Windows;
