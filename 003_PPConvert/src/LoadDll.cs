@@ -72,13 +72,22 @@ namespace PPConvert
             }
             catch (Exception err)
             {
-                ((App)System.Windows.Application.Current).m_cDebug.WriteLine(err.Message);
+                WriteDebug(err.Message);
             }
         }
 
         public void ConvertALLData(ref ConvertPathStruct pstSourceConvertPath, ref ConvertPathStruct pstTargetConvertPath, ConvertParameter stParameter)
         {
             ConvertALLFormat(m_dwServiceID, ref pstSourceConvertPath, ref pstTargetConvertPath, stParameter);
+        }
+
+        /// <summary>
+        /// Kept in its own method so the constructor and finalizer load no WPF type until an
+        /// error is actually logged.
+        /// </summary>
+        static void WriteDebug(string str)
+        {
+            ((App)System.Windows.Application.Current).m_cDebug.WriteLine(str);
         }
 
         ~LoadDll()
@@ -89,7 +98,7 @@ namespace PPConvert
             }
             catch (Exception err)
             {
-                ((App)System.Windows.Application.Current).m_cDebug.WriteLine(err.Message);
+                WriteDebug(err.Message);
             }
         }
     }
