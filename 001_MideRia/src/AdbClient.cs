@@ -103,7 +103,7 @@ namespace MideRia
             }
             catch (Exception ex)
             {
-                WriteLog(LOG_LEVEL.LL_ERROR, "CallAdb error: " + ex);
+                WriteLog(LOG_LEVEL.LL_SERIOUS_ERROR, "CallAdb error: " + ex);
                 return null;
             }
         }
@@ -112,17 +112,6 @@ namespace MideRia
         {
             Logger.WriteLog("ADB", level, log);
         }
-    }
-
-    /// <summary>
-    /// ADB device states reported by `adb devices`.
-    /// </summary>
-    enum AdbState
-    {
-        device,       // device is connected and ready
-        offline,      // device is not detected by adb
-        unauthorized, // device need authorize
-        Unknown
     }
 
     /// <summary>

@@ -372,7 +372,7 @@ namespace MideRia
             }
             catch (Exception ex)
             {
-                Logger.WriteLog(LOG_SUB_FUNC, LOG_LEVEL.LL_ERROR, "Open contact url failed: " + ex);
+                Logger.WriteLog(LOG_SUB_FUNC, LOG_LEVEL.LL_SERIOUS_ERROR, "Open contact url failed: " + ex);
             }
 
             e.Handled = true;

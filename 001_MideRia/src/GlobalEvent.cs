@@ -1,7 +1,5 @@
-using MideRia.WebServerHost;
 using System;
 using System.Windows.Media.Imaging;
-using LLMTasksHelper;
 
 namespace MideRia;
 

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using Microsoft.Win32;
+using MideRia.Tools;
 
 namespace MideRia
 {

@@ -2,9 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Linq;
-using MideRia.CommandLibrary;
-using static MideRia.JsonHelpers;
-using LLMTasksHelper;
 
 namespace MideRia;
 

@@ -4,6 +4,11 @@ using System.Net.Sockets;
 namespace MideRia
 {
     /// <summary>
+    /// Marks the structs that can stand in Packet.body.
+    /// </summary>
+    public interface IBody { }
+
+    /// <summary>
     /// Client/server packet objects and utilities
     /// </summary>
     public class Packet

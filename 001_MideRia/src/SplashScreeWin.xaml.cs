@@ -117,7 +117,7 @@ namespace MideRia
             }
             catch (Exception ex)
             {
-                Logger.WriteLog("Startup", LOG_LEVEL.LL_ERROR, "Failed to apply custom setting path: " + ex);
+                Logger.WriteLog("Startup", LOG_LEVEL.LL_SERIOUS_ERROR, "Failed to apply custom setting path: " + ex);
             }
 
             if (Properties.Settings.Default.UpgradeRequired)
@@ -128,7 +128,7 @@ namespace MideRia
                 }
                 catch (Exception ex)
                 {
-                    Logger.WriteLog("Startup", LOG_LEVEL.LL_ERROR, "Failed to upgrade setting: " + ex);
+                    Logger.WriteLog("Startup", LOG_LEVEL.LL_SERIOUS_ERROR, "Failed to upgrade setting: " + ex);
                 }
                 // Cleared and saved even when Upgrade throws, so a failing upgrade is not retried
                 // on every start.

@@ -152,6 +152,10 @@ namespace MideRia
     /// </summary>
     public enum Message
     {
+        /// <summary>
+        /// What a server reply without msgType reads as.
+        /// </summary>
+        InvilidMessage = 0,
         ScanResult = 100,
         HomeKey = 101,
         DeviceInfo = 102,

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using MideRia.Properties;
 using MideRia.Tools;
 using MideRia.Translate;
 using System;
@@ -396,9 +397,10 @@ namespace MideRia
             {
                 case PenRequestType.GetDeviceInfo:
 
-                    // fix: but 'response.Value' will has BOM. leads json parsing error.
+                    // 'response.Value' may start with a BOM, which Json.NET cannot parse, so it is
+                    // trimmed first:
                     //       value = "\uFEFF{\"DeviceModel\":\"AP158\",\"FirmwareVer\":\"v0.21\",\"ProtocolVer\":2,\"AppVer\":\"1.6.3.B01\"}"
-                    WpsGoDeviceInfo info = JsonConvert.DeserializeObject<WpsGoDeviceInfo>(value);
+                    WpsGoDeviceInfo info = JsonConvert.DeserializeObject<WpsGoDeviceInfo>(value.TrimStart('\uFEFF'));
 
                     LastModel = info.DeviceModel;
                     LastFwVersion = info.FirmwareVer;

@@ -6,7 +6,6 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using System.Globalization;
-using MideRia.UI;
 using System.Threading.Tasks;
 using System.Security.Policy;
 using System.Diagnostics.CodeAnalysis;
@@ -223,7 +222,7 @@ namespace MideRia
             catch (Exception e)
             {
                 Console.WriteLine("Connect error: " + e);
-                WriteLog(LOG_LEVEL.LL_ERROR, "Connect() error: " + e);
+                WriteLog(LOG_LEVEL.LL_SERIOUS_ERROR, "Connect() error: " + e);
                 // The flags are cleared, but the handlers stay attached to the failed client until
                 // the next Close.
                 isConnected = false;
@@ -349,7 +348,7 @@ namespace MideRia
             {
                 // Parse failures are logged and dropped, so a malformed message never reaches the
                 // listeners.
-                WriteLog(LOG_LEVEL.LL_ERROR, "WsClient_OnMessage() error: " + error);
+                WriteLog(LOG_LEVEL.LL_SERIOUS_ERROR, "WsClient_OnMessage() error: " + error);
                 WriteLog(LOG_LEVEL.LL_SERIOUS_ERROR, "WsClient_OnMessage() message: " + e.Data);
             }
         }

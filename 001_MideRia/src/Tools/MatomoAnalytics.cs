@@ -533,7 +533,7 @@ namespace MideRia.Tools
             }
             catch (Exception ex)
             {
-                Logger.WriteLog("Matomo", LOG_LEVEL.WARNING, $"DaliyUse fail: {ex}");
+                Logger.WriteLog("Matomo", LOG_LEVEL.LL_SUB_FUNC, $"DaliyUse fail: {ex}");
             }
         }
 

@@ -43,6 +43,69 @@ namespace MideRia.Tools
     }
 
     /// <summary>
+    /// INetworkListManager from netlistmgr.h, created through NetworkListManagerClsid; only the
+    /// slots up to IsConnectedToInternet are declared.
+    /// </summary>
+    [ComImport]
+    [Guid("DCB00000-570F-4A9B-8D69-199FDBA5723B")]
+    [TypeLibType((short)0x1040)]
+    public interface INetworkListManager
+    {
+        [return: MarshalAs(UnmanagedType.Interface)]
+        object GetNetworks(NetworkConnectivityLevels flags);
+
+        [return: MarshalAs(UnmanagedType.Interface)]
+        INetwork GetNetwork(Guid networkId);
+
+        [return: MarshalAs(UnmanagedType.Interface)]
+        object GetNetworkConnections();
+
+        [return: MarshalAs(UnmanagedType.Interface)]
+        INetworkConnection GetNetworkConnection(Guid networkConnectionId);
+
+        bool IsConnectedToInternet { get; }
+    }
+
+    /// <summary>
+    /// INetwork from netlistmgr.h, in vtable order.
+    /// </summary>
+    [ComImport]
+    [Guid("DCB00002-570F-4A9B-8D69-199FDBA5723B")]
+    [TypeLibType((short)0x1040)]
+    public interface INetwork
+    {
+        [return: MarshalAs(UnmanagedType.BStr)]
+        string GetName();
+
+        void SetName([MarshalAs(UnmanagedType.BStr)] string networkName);
+
+        [return: MarshalAs(UnmanagedType.BStr)]
+        string GetDescription();
+
+        void SetDescription([MarshalAs(UnmanagedType.BStr)] string description);
+
+        Guid GetNetworkId();
+
+        DomainType GetDomainType();
+
+        [return: MarshalAs(UnmanagedType.Interface)]
+        object GetNetworkConnections();
+
+        void GetTimeCreatedAndConnected(out uint lowDateTimeCreated, out uint highDateTimeCreated,
+            out uint lowDateTimeConnected, out uint highDateTimeConnected);
+
+        bool IsConnectedToInternet { get; }
+
+        bool IsConnected { get; }
+
+        ConnectivityStates GetConnectivity();
+
+        NetworkCategory GetCategory();
+
+        void SetCategory(NetworkCategory newCategory);
+    }
+
+    /// <summary>
     /// Flags combine: IPv4Internet | IPv6Internet is 64 + 1024 = 1088.
     /// </summary>
     [Flags]
