@@ -13,7 +13,7 @@ namespace MideRia.Translate
     {
         /// <summary>
         /// One OCR language of the pen. Region is the tag of the pen's region pack
-        /// (LangNames IDS_TRAN_REGION_ + Region names it); WpsGoId is the id the relay pen
+        /// (LangNames IDS_TRAN_REGION_&lt;Region&gt; names it); WpsGoId is the id the relay pen
         /// (WpsGoClient) uses, OcrId the id the Wi-Fi/USB pen (WpsWifiClient) uses.
         /// </summary>
         sealed class OcrEntry
@@ -98,7 +98,9 @@ namespace MideRia.Translate
             { "IDS_TRAN_SUNDA", "IDS_TRAN_SUNDANESE" },
         };
 
-        const string RegionKeyPrefix = "IDS_TRAN_REGION_";
+        // The region names' resource keys take a hyphen (LangNames.IDS_TRAN_REGION_ASIA reads
+        // "IDS_TRAN_REGION-ASIA").
+        const string RegionKeyPrefix = "IDS_TRAN_REGION-";
 
         static readonly object initLock = new object();
         static Dictionary<string, string> codeToNameKey;        // "ja" -> "IDS_TRAN_JAPANESE"
