@@ -83,7 +83,13 @@ namespace MideRia
         /// Only the AIVW endpoints are chosen here; the other URL constants are not read in this
         /// class.
         /// </summary>
-        internal static string SocketUrl => GlobalEvent.IsTestWebSocket ? AIVW_TEST_SERVER_URL : AIVW_SERVER_URL;
+        internal static string SocketUrl => SocketUrlOverride ?? (GlobalEvent.IsTestWebSocket ? AIVW_TEST_SERVER_URL : AIVW_SERVER_URL);
+
+        /// <summary>
+        /// When set, the relay URL used instead of the built-in hosts (the tests point it at the
+        /// relay stand-in on 127.0.0.1).
+        /// </summary>
+        internal static string SocketUrlOverride { get; set; }
 
         public static bool Connect(int socketTimeout = 10)
         {
