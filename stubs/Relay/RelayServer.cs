@@ -2,7 +2,7 @@
 // cannot be had here. It speaks the JSON that WpsGoClient.cs and WpsGoPacket.cs write and read
 // (enum values as names) and relays between an app connection and a pen connection that share a
 // pen id. It serves wss with a self-signed certificate made at start, because websocket-sharp's
-// client reads SslConfiguration, which a plain ws client refuses.
+// client reads SslConfiguration, whose getter throws for a plain ws URL.
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
