@@ -8,20 +8,6 @@ using MideRia.Translate;
 
 namespace MideRia
 {
-    public class AiEventArgs : EventArgs
-    {
-        public string Language;
-        public string FullText;
-        public string UserPrompt;
-        public bool IsRewrtire;
-
-        public int SelectionStartIndex;
-        public int SelectionLength;
-
-        public int StyleId;
-        public int AudienceId;
-    }
-
     /// <summary>
     /// AiFloatingPanel.xaml 的互動邏輯
     /// </summary>

@@ -11,7 +11,7 @@ using LLMTasksHelper;
 
 namespace MideRia
 {
-    public class AiEventArgs
+    public class AiEventArgs : EventArgs
     {
         public string FullText = string.Empty;
         public int SelectionStartIndex = 0;

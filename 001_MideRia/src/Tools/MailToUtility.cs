@@ -1,0 +1,35 @@
+using System;
+using MideRia.Properties;
+
+namespace MideRia.Tools
+{
+    /// <summary>
+    /// Opens the user's mail program with a support mail that carries the system information.
+    /// </summary>
+    public static class MailToUtility
+    {
+        private const string SUPPORT_MAIL = "support@vendor.example";
+
+        /// <summary>
+        /// includeLogFolder adds where the logs are, so the user can attach them.
+        /// </summary>
+        public static void SendSupportMail(bool includeLogFolder)
+        {
+            string body;
+            try
+            {
+                body = SystemInfo.GetFullSystemInfo();
+            }
+            catch (Exception ex)
+            {
+                Logger.WriteLog("Main", LOG_LEVEL.LL_SUB_FUNC, "SendSupportMail() system info failed: " + ex.Message);
+                body = SystemInfo.GetVersionInfo();
+            }
+            if (includeLogFolder)
+                body += "\n\n[Log]\n" + SystemInfo.GetLogPath();
+            string subject = Resources.TitleMessage + " " + SystemInfo.GetVersionInfo();
+            Utility.GoURL("mailto:" + SUPPORT_MAIL + "?subject=" + Uri.EscapeDataString(subject) +
+                          "&body=" + Uri.EscapeDataString(body));
+        }
+    }
+}
