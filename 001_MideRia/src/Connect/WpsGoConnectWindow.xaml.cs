@@ -337,7 +337,7 @@ namespace MideRia.Connect
 
         private static void WriteLog(LOG_LEVEL level, string log)
         {
-            MideRia.Tools.Logger.WriteLog("WpsGoConnect", level, log);
+            MideRia.Logger.WriteLog("WpsGoConnect", level, log);
         }
 
         private void TbPenId1_OnTextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)

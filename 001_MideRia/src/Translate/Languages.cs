@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using System.Windows.Data;
+using LLMTasksHelper;
 using MideRia.Properties;
 
 namespace MideRia.Translate
@@ -199,6 +202,37 @@ namespace MideRia.Translate
                     first = e;
             }
             return first ?? OcrTable[0];
+        }
+
+        // ===== AI text service (TChat) languages =====
+        // The language codes the AI text service takes (rewrite, proofread, translate) and its
+        // id for each.
+        static readonly Dictionary<string, Lang> TChatIds = new Dictionary<string, Lang>()
+        {
+            { "en", Lang.en }, { "zh-TW", Lang.ZhTW }, { "zh-CN", Lang.ZhCN }, { "zh-HK", Lang.ZhHK },
+            { "ja", Lang.ja }, { "ko", Lang.ko }, { "sv", Lang.sv }, { "fr", Lang.fr }, { "de", Lang.de },
+            { "it", Lang.it }, { "es", Lang.es },
+        };
+
+        /// <summary>
+        /// The AI text service's id of a language code; null for a code it does not take.
+        /// </summary>
+        public static Lang? LanguageCodeToTChatId(string code)
+        {
+            return code != null && TChatIds.TryGetValue(code, out Lang id) ? id : null;
+        }
+
+        /// <summary>
+        /// The output languages offered for AI rewrite and proofreading, with their LangNames
+        /// names, in LangModel order. Made on first use.
+        /// </summary>
+        public static ListCollectionView TChatRewriteLangs => TChatView.Langs;
+
+        static class TChatView
+        {
+            public static readonly ListCollectionView Langs = new ListCollectionView(TChatIds.Keys
+                .Select(code => new LangModel { LanguageCode = code, Name = LanguageCodeToString(code, Orientation.Default) })
+                .OrderBy(m => m).ToList());
         }
     }
 }
