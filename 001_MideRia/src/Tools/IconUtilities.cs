@@ -4,7 +4,7 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
-namespace LLMTasksHelper
+namespace MideRia.Tools
 {
     internal static class IconUtilities
     {
