@@ -1,9 +1,6 @@
-using System.Drawing;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Interop;
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
 
 namespace MideRia.Tools
 {
@@ -55,7 +52,7 @@ namespace MideRia.Tools
                 AddButton(CancelButtonCaption, MessageBoxResult.Cancel);
 
             var top = new DockPanel();
-            ImageSource icon = GetIcon(Image);
+            ImageSource icon = IconUtilities.GetIcon(Image);
             if (icon != null)
                 top.Children.Add(new System.Windows.Controls.Image { Source = icon, Width = 32, Height = 32, Margin = new Thickness(12, 12, 0, 12), VerticalAlignment = VerticalAlignment.Top });
             top.Children.Add(new TextBlock { Text = Message, TextWrapping = TextWrapping.Wrap, MaxWidth = 420, Margin = new Thickness(12), VerticalAlignment = VerticalAlignment.Center });
@@ -65,19 +62,6 @@ namespace MideRia.Tools
             window.Content = root;
             window.ShowDialog();
             return result;
-        }
-
-        private static ImageSource GetIcon(MessageBoxImage image)
-        {
-            Icon icon = image switch
-            {
-                MessageBoxImage.Error => SystemIcons.Error,
-                MessageBoxImage.Question => SystemIcons.Question,
-                MessageBoxImage.Warning => SystemIcons.Warning,
-                MessageBoxImage.Information => SystemIcons.Information,
-                _ => null
-            };
-            return icon == null ? null : Imaging.CreateBitmapSourceFromHIcon(icon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
         }
     }
 }
