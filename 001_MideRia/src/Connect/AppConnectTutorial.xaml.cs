@@ -22,9 +22,8 @@ namespace MideRia.Connect
         }
 
         /// <summary>
-        /// Shows the install page with the pairing QR code: scanned by the app it pairs, scanned
-        /// without the app its page leads to the download. QrCodeControl builds and caches the code
-        /// when the connect window loads.
+        /// Shows the install page with the pairing QR code (the code names no other download link).
+        /// QrCodeControl builds and caches the code when the connect window loads.
         /// </summary>
         public Task ConnectAndGenerateQrCode()
         {
