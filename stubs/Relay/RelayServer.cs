@@ -43,7 +43,15 @@ namespace Relay
 
         public void Start() => server.Start();
 
-        public void Dispose() => server.Stop();
+        // Set before Stop: Stop holds the server's lock while it closes sessions, and a session's
+        // OnClose must not then wait for gate, which a sending thread may hold.
+        volatile bool stopping;
+
+        public void Dispose()
+        {
+            stopping = true;
+            server.Stop();
+        }
 
         static X509Certificate2 MakeCertificate()
         {
@@ -97,7 +105,7 @@ namespace Relay
                 string request = (string)data?["Request"];
                 string penId = (string)data?["DeviceConnect"]?["Id"];
                 string body = (string)data?["DeviceConnect"]?["Data"];
-                if (!typeById.TryGetValue(id, out string type) || (string)packet["ConnectionID"] != id || request == null)
+                if (!typeById.TryGetValue(id, out string type) || request == null)
                     Reply(id, request ?? "SVR_BOARDCAST", penId, "PARAM_ERROR");
                 else if (type == "APP")
                     FromApp(id, request, penId, body);
@@ -161,13 +169,6 @@ namespace Relay
                     if (request == "DEVICE_UNPAIR") appByPen.Remove(own);
                     Broadcast(to, request, own, request == "DEVICE_UNPAIR" ? "DEVICE_UNPAIRED" : "APP_DATA_FROM_DEVICE", body);
                     break;
-                case "DEVICE_LONG_POOLING":
-                    Reply(id, request, OwnPen(id), OwnPen(id) != null ? "SUCCESS" : "DEVICE_NOT_CONNECTED");
-                    break;
-                case "DEVICE_DISCONNECT":
-                    Reply(id, request, OwnPen(id), "SUCCESS");
-                    PenGone(id);
-                    break;
                 default:
                     Reply(id, request, penId, "PARAM_ERROR");
                     break;
@@ -187,6 +188,7 @@ namespace Relay
 
         void Gone(string connectionId)
         {
+            if (stopping) return;
             lock (gate)
             {
                 typeById.Remove(connectionId);

@@ -11,9 +11,10 @@ namespace Security.Tests
 {
     /// <summary>
     /// WpsGoClient end to end against the relay and pen stand-ins (stubs/Relay), started per test.
-    /// The heartbeat calls (StartHeartbeat, StopHeartbeat, ResumeHeartBeat) and Close reach a WPF
-    /// DispatcherTimer, which cannot load here, and are left out: the relay stopping is what
-    /// resets the static client between tests.
+    /// The heartbeat calls (StartHeartbeat, StopHeartbeat, ResumeHeartBeat) reach a WPF
+    /// DispatcherTimer, which cannot load here, and are left out. Close is reached only through
+    /// Connect (an old socket) and stops at StopHeartbeat here: the relay stopping is what resets
+    /// the static client between tests.
     /// </summary>
     public class WpsGoClientTests : IDisposable
     {

@@ -15,16 +15,7 @@ namespace MideRia.Tools
         /// </summary>
         public static void SendSupportMail(bool includeLogFolder)
         {
-            string body;
-            try
-            {
-                body = SystemInfo.GetFullSystemInfo();
-            }
-            catch (Exception ex)
-            {
-                Logger.WriteLog("Main", LOG_LEVEL.LL_SUB_FUNC, "SendSupportMail() system info failed: " + ex.Message);
-                body = SystemInfo.GetVersionInfo();
-            }
+            string body = SystemInfo.GetFullSystemInfo();
             if (includeLogFolder)
                 body += "\n\n[Log]\n" + SystemInfo.GetLogPath();
             string subject = Resources.TitleMessage + " " + SystemInfo.GetVersionInfo();
