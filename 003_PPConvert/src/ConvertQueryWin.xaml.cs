@@ -26,18 +26,13 @@ namespace PPConvert
 
         private void Yes_Click(object sender, RoutedEventArgs e)
         {
-            LoadDll.ConvertParameter stParameter = new LoadDll.ConvertParameter();
-            stParameter.IsUserPhraseConvert = true;
-            stParameter.IsLearnConvert = true;
-            stParameter.IsAIConvert = true;
-
             foreach (ConvertPath convert in new ConvertPath[] { m_App.m_AppConvert, m_App.m_AppGBConvert })
             {
                 if (convert.Check7xExist())
                 {
                     try
                     {
-                        new LoadDll().ConvertALLData(ref convert.g_st7xConvet, ref convert.g_stTarget, stParameter);
+                        new LoadDll().ConvertALLData(ref convert.g_st7xConvet, ref convert.g_stTarget, ZipJob.AllKinds);
                     }
                     catch (Exception err)
                     {

@@ -10,6 +10,16 @@ namespace PPConvert
     static class ZipJob
     {
         /// <summary>
+        /// Converts every kind of data: user phrases, learning data and AI data.
+        /// </summary>
+        public static readonly LoadDll.ConvertParameter AllKinds = new LoadDll.ConvertParameter
+        {
+            IsUserPhraseConvert = true,
+            IsLearnConvert = true,
+            IsAIConvert = true,
+        };
+
+        /// <summary>
         /// Zipping stores each listed file that exists under its own file name in DestFilePath,
         /// replacing an older zip; unzipping extracts strUnzipSrc into the folder DestFilePath.
         /// </summary>
@@ -81,11 +91,7 @@ namespace PPConvert
         {
             Run(new ZipParamater(null, strZipFile, convert.m_strImportDirectory, null, false));
 
-            LoadDll.ConvertParameter stParameter = new LoadDll.ConvertParameter();
-            stParameter.IsUserPhraseConvert = true;
-            stParameter.IsLearnConvert = true;
-            stParameter.IsAIConvert = true;
-            new LoadDll().ConvertALLData(ref convert.g_stSource, ref convert.g_stTarget, stParameter);
+            new LoadDll().ConvertALLData(ref convert.g_stSource, ref convert.g_stTarget, AllKinds);
 
             convert.DeleteUnzipFile();
         }

@@ -6,6 +6,12 @@ namespace Security.Tests
 {
     public class LanguagesTests
     {
+        // App's start sets the lookups up before anything asks for a language.
+        public LanguagesTests()
+        {
+            Languages.InitLanguages();
+        }
+
         [Fact]
         public void WpsGoOcrIdRoundTripsToTheSameCode()
         {

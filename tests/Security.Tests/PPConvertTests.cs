@@ -39,13 +39,6 @@ namespace Security.Tests
             Directory.Delete(m_root, true);
         }
 
-        static LoadDll.ConvertParameter AllKinds()
-        {
-            LoadDll.ConvertParameter p = new LoadDll.ConvertParameter();
-            p.IsUserPhraseConvert = p.IsLearnConvert = p.IsAIConvert = true;
-            return p;
-        }
-
         static string[] UserFields(LoadDll.ConvertPathStruct st)
         {
             return new string[] { st.strAI_rec, st.strLearn_lrn, st.strLearn_Ink, st.strUserPhrase_UserData, st.strUserPhrase_RankDB };
@@ -122,7 +115,7 @@ namespace Security.Tests
             Directory.CreateDirectory(m_old);
             File.WriteAllText(convert.g_st7xConvet.strAI_rec.Split('*')[0], "old ai");
 
-            new LoadDll().ConvertALLData(ref convert.g_st7xConvet, ref convert.g_stTarget, AllKinds());
+            new LoadDll().ConvertALLData(ref convert.g_st7xConvet, ref convert.g_stTarget, ZipJob.AllKinds);
 
             Assert.Equal("old ai", File.ReadAllText(convert.g_stTarget.strAI_rec.Split('*')[0]));
         }

@@ -10,12 +10,23 @@ using Xunit;
 
 namespace Security.Tests
 {
-    public class TrackerTests
+    public class TrackerTests : IDisposable
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+
+        public TrackerTests()
+        {
+            listener.Start();
+        }
+
+        public void Dispose()
+        {
+            listener.Stop();
+        }
 
         /// <summary>Answers one HTTP request on 127.0.0.1 with the status given; yields its request line.</summary>
-        private static Task<string> ServeOnce(TcpListener listener, string status)
+        private Task<string> ServeOnce(string status)
         {
             return Task.Run(async () =>
             {
@@ -29,7 +40,7 @@ namespace Security.Tests
             });
         }
 
-        private static Tracker NewTracker(TcpListener listener)
+        private Tracker NewTracker()
         {
             string url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
             return new Tracker(url, "v1.2.3", "5f0c9f9e-1d2b-4c3a-9e8f-0a1b2c3d4e5f", null, 15, "MideRia", 1920, 1080);
@@ -38,63 +49,43 @@ namespace Security.Tests
         [Fact]
         public async Task SendEvent_SendsTrackingRequestForTheEvent()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            try
-            {
-                Task<string> served = ServeOnce(listener, "204 No Content");
-                TrackerResult result = NewTracker(listener).SendEvent("Partial Rewrite", "3", "1", 1);
+            Task<string> served = ServeOnce("204 No Content");
+            TrackerResult result = NewTracker().SendEvent("Partial Rewrite", "3", "1", 1);
 
-                string[] parts = (await served.WaitAsync(Wait)).Split(' ');
-                Assert.Equal("GET", parts[0]);
-                Uri uri = new Uri("http://127.0.0.1" + parts[1]);
-                Assert.Equal("/matomo.php", uri.AbsolutePath);
-                var query = HttpUtility.ParseQueryString(uri.Query);
-                Assert.Equal("15", query["idsite"]);
-                Assert.Equal("1", query["rec"]);
-                Assert.Equal("Partial Rewrite", query["e_c"]);
-                Assert.Equal("3", query["e_a"]);
-                Assert.Equal("1", query["e_n"]);
-                Assert.Equal("1", query["e_v"]);
-                Assert.Equal("1920x1080", query["res"]);
-                Assert.Matches("^[0-9a-f]{16}$", query["_id"]);
-                Assert.Equal(TrackerExcptionType.Success, result.ExcptionType);
-                Assert.Equal(204, result.StatusCode);
-            }
-            finally
-            {
-                listener.Stop();
-            }
+            string[] parts = (await served.WaitAsync(Wait)).Split(' ');
+            Assert.Equal("GET", parts[0]);
+            Uri uri = new Uri("http://127.0.0.1" + parts[1]);
+            Assert.Equal("/matomo.php", uri.AbsolutePath);
+            var query = HttpUtility.ParseQueryString(uri.Query);
+            Assert.Equal("15", query["idsite"]);
+            Assert.Equal("1", query["rec"]);
+            Assert.Equal("Partial Rewrite", query["e_c"]);
+            Assert.Equal("3", query["e_a"]);
+            Assert.Equal("1", query["e_n"]);
+            Assert.Equal("1", query["e_v"]);
+            Assert.Equal("1920x1080", query["res"]);
+            Assert.Matches("^[0-9a-f]{16}$", query["_id"]);
+            Assert.Equal(TrackerExcptionType.Success, result.ExcptionType);
+            Assert.Equal(204, result.StatusCode);
         }
 
         [Fact]
         public async Task SendCustomOperation_ServerErrorIsReportedAsWebException()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            try
-            {
-                Task<string> served = ServeOnce(listener, "500 Internal Server Error");
-                TrackerResult result = NewTracker(listener).SendCustomOperation("OCR/en/To_App");
+            Task<string> served = ServeOnce("500 Internal Server Error");
+            TrackerResult result = NewTracker().SendCustomOperation("OCR/en/To_App");
 
-                string requestLine = await served.WaitAsync(Wait);
-                var query = HttpUtility.ParseQueryString(new Uri("http://127.0.0.1" + requestLine.Split(' ')[1]).Query);
-                Assert.Equal("OCR/en/To_App", query["action_name"]);
-                Assert.Equal(TrackerExcptionType.WebException, result.ExcptionType);
-                Assert.Equal(500, result.StatusCode);
-            }
-            finally
-            {
-                listener.Stop();
-            }
+            string requestLine = await served.WaitAsync(Wait);
+            var query = HttpUtility.ParseQueryString(new Uri("http://127.0.0.1" + requestLine.Split(' ')[1]).Query);
+            Assert.Equal("OCR/en/To_App", query["action_name"]);
+            Assert.Equal(TrackerExcptionType.WebException, result.ExcptionType);
+            Assert.Equal(500, result.StatusCode);
         }
 
         [Fact]
         public void SendEvent_NoServerListeningIsReportedAsSocketException()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Tracker tracker = NewTracker(listener);
+            Tracker tracker = NewTracker();
             listener.Stop();
 
             TrackerResult result = tracker.SendEvent("c", "a", "n", 1);

@@ -1,8 +1,7 @@
+using LicenseServerStub;
 using MideRia;
 using Relay;
 using System;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -24,11 +23,7 @@ namespace Security.Tests
 
         public WpsGoClientTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            relay = new RelayServer(port);
+            relay = new RelayServer(LicenseServer.FreePort());
             relay.Start();
             WpsGoClient.SocketUrlOverride = relay.Url;
             pen = new PenStandIn(relay.Url, "3683612345678") { Model = "AP158", FirmwareVer = "v0.21", AppVer = "1.6.3", ProtocolVer = 2, ScanLang = 5 };

@@ -111,8 +111,7 @@ namespace MideRia.Translate
 
         /// <summary>
         /// Builds the lookups: each PPLangID code to its LangNames key, and each WpsGo OCR id to
-        /// its table row. Runs once; every lookup below calls it, so callers that never ran the
-        /// splash screen still get answers.
+        /// its table row. Runs once; App's start calls it before anything looks a language up.
         /// </summary>
         public static void InitLanguages()
         {
@@ -145,7 +144,6 @@ namespace MideRia.Translate
         /// </summary>
         public static string LanguageCodeToString(string code, Orientation orientation)
         {
-            InitLanguages();
             if (code == null || !codeToNameKey.TryGetValue(code, out string key))
                 return code;
 
@@ -164,7 +162,6 @@ namespace MideRia.Translate
         /// </summary>
         public static (string code, string variant) OcrIdToLanguageCodeWpsGo(string id, bool regionTag = false)
         {
-            InitLanguages();
             if (!int.TryParse(id, out int ocrId) || !wpsGoIdToEntry.TryGetValue(ocrId, out OcrEntry e))
                 return (null, null);
 
@@ -192,7 +189,6 @@ namespace MideRia.Translate
 
         static OcrEntry FindEntry(string code, bool isVertical)
         {
-            InitLanguages();
             OcrEntry first = null;
             foreach (OcrEntry e in OcrTable)
             {
