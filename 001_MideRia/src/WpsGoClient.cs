@@ -86,10 +86,11 @@ namespace MideRia
         internal static string SocketUrl => SocketUrlOverride ?? (GlobalEvent.IsTestWebSocket ? AIVW_TEST_SERVER_URL : AIVW_SERVER_URL);
 
         /// <summary>
-        /// When set, the relay URL used instead of the built-in hosts (the tests point it at the
-        /// relay stand-in on 127.0.0.1).
+        /// When set, the relay URL used instead of the built-in hosts: MIDERIA_RELAY_URL when that
+        /// is set and not empty.
         /// </summary>
-        internal static string SocketUrlOverride { get; set; }
+        internal static string SocketUrlOverride { get; set; } =
+            Environment.GetEnvironmentVariable("MIDERIA_RELAY_URL") is string url && url.Length > 0 ? url : null;
 
         public static bool Connect(int socketTimeout = 10)
         {

@@ -1,6 +1,7 @@
 // Stand-in for the scanning pen (the phone app that joins the relay as ClientType "Pen"); the
 // real pen cannot be had here. It joins a relay, answers the app's requests from the values a test
-// or the console gives it, and sends a scan or battery level, or goes away, when asked.
+// or the console gives it, and sends a scan, a battery level or any other pen packet, or goes away,
+// when asked.
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -103,7 +104,8 @@ namespace Relay
 
         public void Dispose() => ((IDisposable)socket).Dispose();
 
-        void SendToApp(int type, object value) => SendData("DEVICE_SEND_TO_APP", JsonConvert.SerializeObject(new { Type = type, Value = value }));
+        /// <summary>Sends the app one pen packet, {"Type":type,"Value":value}.</summary>
+        public void SendToApp(int type, object value) => SendData("DEVICE_SEND_TO_APP", JsonConvert.SerializeObject(new { Type = type, Value = value }));
 
         void SendData(string request, string data) =>
             Send(new { ClientType = "Pen", Command = "SENDDATA", ConnectionID = connectionId, Data = new { Request = request, DeviceConnect = new { Id, Data = data } } });
