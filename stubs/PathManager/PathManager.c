@@ -1,12 +1,14 @@
 /* Stand-in for PathManager.dll, the product's native path service, which cannot be had here.
- * Exports the four functions ConvertPath.cs declares. Each PathType id resolves to a path under
- * one root folder: the cfgPath argument when given, else the PPCONVERT_ROOT environment variable,
- * else the current folder. Layout under the root:
+ * Exports the four functions ConvertPath.cs declares. Each PathType id that ConvertPath asks for
+ * resolves to a path under one root folder: the cfgPath argument when given, else the
+ * PPCONVERT_ROOT environment variable, else the current folder. The restore folder ignores cfgPath:
+ * ConvertPath looks it up both without the config path (its constructor) and with it
+ * (MultiUserBackup), and both must meet. Layout under the root:
  *   Users\<user>\...   per-user data (FOLDER_ALL_USER_DATA holds one folder per user, the
- *                      current user's folder holds AI, learning, phrase and setting files)
- *   App\...            shared files (default phrase databases, default settings)
+ *                      current user's folder holds AI, learning and phrase files)
+ *   App\...            shared files (default phrase databases)
  *   EZGO_USER\...      the older version's data (ROOT_72 and the ROOT_7x_* files)
- *   Temp, UsersTemp, Restore, Product   the folders of the same names
+ *   Temp, UsersTemp, Restore   the folders of the same names
  * Strings are UTF-16 (CharSet.Unicode); the 260-character buffer is always written, an unknown
  * id gives an empty string. */
 #include <stdint.h>
@@ -95,24 +97,15 @@ static void put_user(Buf *b)
 enum { ROOT, USER, APP, OLD };
 
 static const struct { int id; int where; const char *name; } table[] = {
-    {100, USER, NULL}, {101, ROOT, "App"}, {103, ROOT, "Temp"}, {105, ROOT, "Product"},
-    {106, ROOT, "Users"}, {107, ROOT, "Restore"}, {108, ROOT, "UsersTemp"},
-    {200, USER, "AI_CHT.rec"}, {201, USER, "AI_CHS.rec"}, {202, USER, "AI_JPN.rec"}, {203, USER, "AI_KOR.rec"},
+    {103, ROOT, "Temp"}, {106, ROOT, "Users"}, {107, ROOT, "Restore"}, {108, ROOT, "UsersTemp"},
+    {200, USER, "AI_CHT.rec"}, {201, USER, "AI_CHS.rec"},
     {300, USER, "Learn_CHT.lrn"}, {301, USER, "LearnInk_CHT.ink"}, {302, USER, "Learn_CHS.lrn"},
-    {303, USER, "LearnInk_CHS.ink"}, {304, USER, "Learn_JPN.lrn"}, {305, USER, "LearnInk_JPN.ink"},
-    {306, USER, "Learn_KOR.lrn"}, {307, USER, "LearnInk_KOR.ink"},
+    {303, USER, "LearnInk_CHS.ink"},
     {400, APP, "DefaultPhrase_CHT.db"}, {401, APP, "DefaultPhrase_CHS.db"},
-    {402, APP, "DefaultPhrase_JPN.db"}, {403, APP, "DefaultPhrase_KOR.db"},
     {404, USER, "UserPhrase_CHT.db"}, {405, USER, "UserPhrase_CHS.db"},
-    {406, USER, "UserPhrase_JPN.db"}, {407, USER, "UserPhrase_KOR.db"},
     {408, USER, "SelectedPhrase_CHT.db"}, {409, USER, "SelectedPhrase_CHS.db"},
-    {410, USER, "SelectedPhrase_JPN.db"}, {411, USER, "SelectedPhrase_KOR.db"},
-    {412, USER, "RememberPhrase_CHT.db"}, {413, USER, "RememberPhrase_CHS.db"},
-    {414, USER, "RememberPhrase_JPN.db"}, {415, USER, "RememberPhrase_KOR.db"},
     {500, OLD, NULL}, {501, OLD, "AI_CHT.rec"}, {502, OLD, "AI_CHS.rec"},
-    {503, OLD, "UserPhrase.dat"}, {504, OLD, "UserPhraseUni.dat"},
-    {505, OLD, "Learn_CHT.lrn"}, {506, OLD, "Learn_CHS.lrn"},
-    {600, USER, "UserSetting.ini"}, {601, APP, "DefaultUserSetting.ini"}, {602, USER, "Keyboard.ini"},
+    {503, OLD, "UserPhrase.dat"}, {505, OLD, "Learn_CHT.lrn"}, {506, OLD, "Learn_CHS.lrn"},
 };
 
 static void resolve(int type, u16 *out, const u16 *cfg)
@@ -121,7 +114,7 @@ static void resolve(int type, u16 *out, const u16 *cfg)
     size_t i;
     for (i = 0; i < sizeof table / sizeof table[0]; i++) {
         if (table[i].id != type) continue;
-        if (cfg && *cfg) put_u16(&b, cfg);
+        if (cfg && *cfg && type != 107) put_u16(&b, cfg);
         else put_env(&b, "PPCONVERT_ROOT", ".");
         if (table[i].where == USER) {
             put_part(&b, "Users");

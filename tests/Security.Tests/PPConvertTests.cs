@@ -146,7 +146,8 @@ namespace Security.Tests
         [Fact]
         public void RestoreBringsTheCurrentUsersBackupIntoTheTarget()
         {
-            ConvertPath convert = new ConvertPath(ConvertPath.TypeID.EZGO, "");
+            // With a config path, as App builds it for -cfgPath.
+            ConvertPath convert = new ConvertPath(ConvertPath.TypeID.EZGO, Path.Combine(m_root, "cfg"));
             string target = convert.g_stTarget.strUserPhrase_UserData.Split('*')[1];
             Directory.CreateDirectory(Path.GetDirectoryName(target));
             convert.MultiUserBackup();
