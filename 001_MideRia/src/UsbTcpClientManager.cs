@@ -161,15 +161,13 @@ namespace MideRia
         }
 
         /// <summary>
-        /// The body holds the content either as a JSON string in "content" (as ToUsbPacket sends
-        /// it) or as the object itself.
+        /// The body holds the content as a JSON string in "content", as ToUsbPacket sends it.
         /// </summary>
         private static void DoMessageRespond(UsbMessageArgs response)
         {
             if (response?.cmd != Command.Message || response.body == null) return;
 
-            var content = response.body["content"];
-            var obj = content?.Type == JTokenType.String ? JObject.Parse((string)content) : response.body;
+            var obj = JObject.Parse((string)response.body["content"]);
             response.ParsedContent = obj.ToObject<Content>();
 
             switch (response.ParsedContent.msgType)

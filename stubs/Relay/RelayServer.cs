@@ -162,12 +162,10 @@ namespace Relay
                     if (appByPen.TryGetValue(penId, out string app)) Broadcast(app, request, penId, "DEVICE_CONNECTED");
                     break;
                 case "DEVICE_SEND_TO_APP":
-                case "DEVICE_UNPAIR":
                     string own = OwnPen(id);
                     if (own == null || !appByPen.TryGetValue(own, out string to)) { Reply(id, request, own, "APP_NOT_PAIRED"); break; }
                     Reply(id, request, own, "SUCCESS");
-                    if (request == "DEVICE_UNPAIR") appByPen.Remove(own);
-                    Broadcast(to, request, own, request == "DEVICE_UNPAIR" ? "DEVICE_UNPAIRED" : "APP_DATA_FROM_DEVICE", body);
+                    Broadcast(to, request, own, "APP_DATA_FROM_DEVICE", body);
                     break;
                 default:
                     Reply(id, request, penId, "PARAM_ERROR");

@@ -10,14 +10,9 @@ namespace MideRia.Tools
     {
         private const string SUPPORT_MAIL = "support@vendor.example";
 
-        /// <summary>
-        /// includeLogFolder adds where the logs are, so the user can attach them.
-        /// </summary>
         public static void SendSupportMail(bool includeLogFolder)
         {
             string body = SystemInfo.GetFullSystemInfo();
-            if (includeLogFolder)
-                body += "\n\n[Log]\n" + SystemInfo.GetLogPath();
             string subject = Resources.TitleMessage + " " + SystemInfo.GetVersionInfo();
             Utility.GoURL("mailto:" + SUPPORT_MAIL + "?subject=" + Uri.EscapeDataString(subject) +
                           "&body=" + Uri.EscapeDataString(body));

@@ -25,8 +25,6 @@ namespace MideRia.Tools
         }
 
         private const string SERVER_URL = "https://matomo.example";
-        /// <summary>The one setting that points the tracker at another server, e.g. http://127.0.0.1:8080.</summary>
-        private const string SERVER_URL_VARIABLE = "MIDERIA_TRACKER_URL";
         private const string APP_NAME = "MideRia";
         private const string REGISTRY_PATH = @"SOFTWARE\SollaNo\AIPPJr";
 
@@ -56,7 +54,7 @@ namespace MideRia.Tools
             int resolutionX = GetSystemMetrics(SystemMetric.SM_CXSCREEN);
             int resolutionY = GetSystemMetrics(SystemMetric.SM_CYSCREEN);
 
-            tracker = new Tracker(Environment.GetEnvironmentVariable(SERVER_URL_VARIABLE) ?? SERVER_URL, SystemInfo.GetVersionInfo(), fingerprint, null, SITE_ID, APP_NAME, resolutionX, resolutionY);
+            tracker = new Tracker(SERVER_URL, SystemInfo.GetVersionInfo(), fingerprint, null, SITE_ID, APP_NAME, resolutionX, resolutionY);
 
             sendWorker = new BackgroundWorker();
             sendWorker.WorkerSupportsCancellation = false;

@@ -67,42 +67,13 @@ namespace MideRia.Tools
     }
 
     /// <summary>
-    /// INetwork from netlistmgr.h, in vtable order.
+    /// INetwork from netlistmgr.h: only named as a return type; none of its members is called.
     /// </summary>
     [ComImport]
     [Guid("DCB00002-570F-4A9B-8D69-199FDBA5723B")]
     [TypeLibType((short)0x1040)]
     public interface INetwork
     {
-        [return: MarshalAs(UnmanagedType.BStr)]
-        string GetName();
-
-        void SetName([MarshalAs(UnmanagedType.BStr)] string networkName);
-
-        [return: MarshalAs(UnmanagedType.BStr)]
-        string GetDescription();
-
-        void SetDescription([MarshalAs(UnmanagedType.BStr)] string description);
-
-        Guid GetNetworkId();
-
-        DomainType GetDomainType();
-
-        [return: MarshalAs(UnmanagedType.Interface)]
-        object GetNetworkConnections();
-
-        void GetTimeCreatedAndConnected(out uint lowDateTimeCreated, out uint highDateTimeCreated,
-            out uint lowDateTimeConnected, out uint highDateTimeConnected);
-
-        bool IsConnectedToInternet { get; }
-
-        bool IsConnected { get; }
-
-        ConnectivityStates GetConnectivity();
-
-        NetworkCategory GetCategory();
-
-        void SetCategory(NetworkCategory newCategory);
     }
 
     /// <summary>
