@@ -94,10 +94,11 @@ static void put_user(Buf *b)
 #endif
 }
 
-enum { ROOT, USER, APP, OLD };
+/* DEFAULT_ROOT: directly under PPCONVERT_ROOT (or the current folder), whatever cfgPath says. */
+enum { ROOT, USER, APP, OLD, DEFAULT_ROOT };
 
 static const struct { int id; int where; const char *name; } table[] = {
-    {103, ROOT, "Temp"}, {106, ROOT, "Users"}, {107, ROOT, "Restore"}, {108, ROOT, "UsersTemp"},
+    {103, ROOT, "Temp"}, {106, ROOT, "Users"}, {107, DEFAULT_ROOT, "Restore"}, {108, ROOT, "UsersTemp"},
     {200, USER, "AI_CHT.rec"}, {201, USER, "AI_CHS.rec"},
     {300, USER, "Learn_CHT.lrn"}, {301, USER, "LearnInk_CHT.ink"}, {302, USER, "Learn_CHS.lrn"},
     {303, USER, "LearnInk_CHS.ink"},
@@ -114,7 +115,7 @@ static void resolve(int type, u16 *out, const u16 *cfg)
     size_t i;
     for (i = 0; i < sizeof table / sizeof table[0]; i++) {
         if (table[i].id != type) continue;
-        if (cfg && *cfg && type != 107) put_u16(&b, cfg);
+        if (cfg && *cfg && table[i].where != DEFAULT_ROOT) put_u16(&b, cfg);
         else put_env(&b, "PPCONVERT_ROOT", ".");
         if (table[i].where == USER) {
             put_part(&b, "Users");
