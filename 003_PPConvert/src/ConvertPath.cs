@@ -156,10 +156,11 @@ namespace PPConvert
             // fit.
             PathBuilder = new StringBuilder(m_nMaxPath);
 
+            // Assigned before the first lookup, so the restore and temp paths honour the config
+            // path as the Set*Convet calls and MultiUserBackup do.
+            m_strCfgPath = cfgPath;
+
             String strTemp = "";
-            // These lookups run before m_strCfgPath is assigned below, so the restore and temp
-            // paths always come from the default lookup, while the Set*Convet calls after it use
-            // the config path.
             GetPath((int)PathType.FOLDER_PPRESTORE, ref strTemp);
             // Each Windows user gets a folder under the restore root, e.g.
             // "<restore>\alice\CynoNorRestore.pdat".
@@ -170,8 +171,6 @@ namespace PPConvert
             // Version.txt sits directly in the temp folder and the Unzip folder beside it, so the
             // suffix is appended only after the version path is built.
             m_strImportDirectory += "\\Unzip";
-
-            m_strCfgPath = cfgPath;
 
             // Order matters: SetSourceConvet copies file names from g_stTarget, so the target must
             // be filled first.

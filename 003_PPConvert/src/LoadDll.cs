@@ -76,9 +76,16 @@ namespace PPConvert
             }
         }
 
+        /// <summary>
+        /// Throws when the converter reports a failure, so callers take their error path.
+        /// </summary>
         public void ConvertALLData(ref ConvertPathStruct pstSourceConvertPath, ref ConvertPathStruct pstTargetConvertPath, ConvertParameter stParameter)
         {
-            ConvertALLFormat(m_dwServiceID, ref pstSourceConvertPath, ref pstTargetConvertPath, stParameter);
+            int nResult = ConvertALLFormat(m_dwServiceID, ref pstSourceConvertPath, ref pstTargetConvertPath, stParameter);
+            if (nResult != m_nRTN_SUCCESS)
+            {
+                throw new ExternalException("ConvertALLFormat failed: " + nResult, nResult);
+            }
         }
 
         /// <summary>

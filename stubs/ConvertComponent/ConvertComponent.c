@@ -2,7 +2,8 @@
  * here. Exports the three functions LoadDll.cs declares. ConvertALLFormat pairs, for each kind
  * the parameter selects (user phrases, learning data, AI data), the source and target '*'-lists
  * by index and copies each source file that exists onto its target (appends when IsAppend),
- * creating the target's folder. No format is converted: the files are taken as they are.
+ * creating the target's folder, and returns 0 when a source that exists could not be written to
+ * its target, else 1. No format is converted: the files are taken as they are.
  * Strings are UTF-16 (CharSet.Unicode); the structs follow LoadDll.cs's declared layout. */
 #include <stdint.h>
 #include <stdio.h>
@@ -113,20 +114,24 @@ static void make_parent_dirs(pchar *p)
     }
 }
 
-static void copy_file(const pchar *src, pchar *dst, int append)
+/* Returns 0 when the source exists but the target could not be written. */
+static int copy_file(const pchar *src, pchar *dst, int append)
 {
     char buf[65536];
     size_t n;
+    int ok = 0;
     FILE *in = open_file(src, 0, 0);
     FILE *out;
-    if (!in) return;
+    if (!in) return 1;
     make_parent_dirs(dst);
     out = open_file(dst, 1, append);
     if (out) {
-        while ((n = fread(buf, 1, sizeof buf, in)) > 0) fwrite(buf, 1, n, out);
-        fclose(out);
+        ok = 1;
+        while ((n = fread(buf, 1, sizeof buf, in)) > 0) ok &= fwrite(buf, 1, n, out) == n;
+        ok &= fclose(out) == 0;
     }
     fclose(in);
+    return ok;
 }
 
 /* Length of the list item starting at s, up to the next '*' or the end. */
@@ -137,19 +142,21 @@ static int item_length(const u16 *s)
     return n;
 }
 
-static void convert_list(const u16 *src, const u16 *dst, int append)
+static int convert_list(const u16 *src, const u16 *dst, int append)
 {
     pchar srcPath[MAXPATH], dstPath[MAXPATH];
-    if (!src || !dst) return;
+    int ok = 1;
+    if (!src || !dst) return 1;
     for (;;) {
         int ns = item_length(src), nd = item_length(dst);
         if (native_path(src, ns, srcPath) && native_path(dst, nd, dstPath)) {
-            copy_file(srcPath, dstPath, append);
+            ok &= copy_file(srcPath, dstPath, append);
         }
         if (!src[ns] || !dst[nd]) break;
         src += ns + 1;
         dst += nd + 1;
     }
+    return ok;
 }
 
 EXPORT int CALL InitConvertInstance(uint32_t *dwServiceID)
@@ -163,20 +170,21 @@ EXPORT int CALL ConvertALLFormat(uint32_t dwServiceID, ConvertPathStruct *pstSou
                                  ConvertPathStruct *pstTarget, ConvertParameter stParameter)
 {
     int append = stParameter.IsAppend != 0;
+    int ok = 1;
     (void)dwServiceID;
     if (stParameter.IsUserPhraseConvert) {
-        convert_list(pstSource->strUserPhrase_UserData, pstTarget->strUserPhrase_UserData, append);
-        convert_list(pstSource->strUserPhrase_RankDB, pstTarget->strUserPhrase_RankDB, append);
-        convert_list(pstSource->strUserPhrase_DefaultDB, pstTarget->strUserPhrase_DefaultDB, append);
+        ok &= convert_list(pstSource->strUserPhrase_UserData, pstTarget->strUserPhrase_UserData, append);
+        ok &= convert_list(pstSource->strUserPhrase_RankDB, pstTarget->strUserPhrase_RankDB, append);
+        ok &= convert_list(pstSource->strUserPhrase_DefaultDB, pstTarget->strUserPhrase_DefaultDB, append);
     }
     if (stParameter.IsLearnConvert) {
-        convert_list(pstSource->strLearn_lrn, pstTarget->strLearn_lrn, append);
-        convert_list(pstSource->strLearn_Ink, pstTarget->strLearn_Ink, append);
+        ok &= convert_list(pstSource->strLearn_lrn, pstTarget->strLearn_lrn, append);
+        ok &= convert_list(pstSource->strLearn_Ink, pstTarget->strLearn_Ink, append);
     }
     if (stParameter.IsAIConvert) {
-        convert_list(pstSource->strAI_rec, pstTarget->strAI_rec, append);
+        ok &= convert_list(pstSource->strAI_rec, pstTarget->strAI_rec, append);
     }
-    return 1;
+    return ok;
 }
 
 EXPORT int CALL UninConvert(uint32_t *pdwServiceID)

@@ -1,9 +1,7 @@
 /* Stand-in for PathManager.dll, the product's native path service, which cannot be had here.
  * Exports the four functions ConvertPath.cs declares. Each PathType id that ConvertPath asks for
  * resolves to a path under one root folder: the cfgPath argument when given, else the
- * PPCONVERT_ROOT environment variable, else the current folder. The restore folder ignores cfgPath:
- * ConvertPath looks it up both without the config path (its constructor) and with it
- * (MultiUserBackup), and both must meet. Layout under the root:
+ * PPCONVERT_ROOT environment variable, else the current folder. Layout under the root:
  *   Users\<user>\...   per-user data (FOLDER_ALL_USER_DATA holds one folder per user, the
  *                      current user's folder holds AI, learning and phrase files)
  *   App\...            shared files (default phrase databases)
@@ -94,11 +92,10 @@ static void put_user(Buf *b)
 #endif
 }
 
-/* DEFAULT_ROOT: directly under PPCONVERT_ROOT (or the current folder), whatever cfgPath says. */
-enum { ROOT, USER, APP, OLD, DEFAULT_ROOT };
+enum { ROOT, USER, APP, OLD };
 
 static const struct { int id; int where; const char *name; } table[] = {
-    {103, ROOT, "Temp"}, {106, ROOT, "Users"}, {107, DEFAULT_ROOT, "Restore"}, {108, ROOT, "UsersTemp"},
+    {103, ROOT, "Temp"}, {106, ROOT, "Users"}, {107, ROOT, "Restore"}, {108, ROOT, "UsersTemp"},
     {200, USER, "AI_CHT.rec"}, {201, USER, "AI_CHS.rec"},
     {300, USER, "Learn_CHT.lrn"}, {301, USER, "LearnInk_CHT.ink"}, {302, USER, "Learn_CHS.lrn"},
     {303, USER, "LearnInk_CHS.ink"},
@@ -115,7 +112,7 @@ static void resolve(int type, u16 *out, const u16 *cfg)
     size_t i;
     for (i = 0; i < sizeof table / sizeof table[0]; i++) {
         if (table[i].id != type) continue;
-        if (cfg && *cfg && table[i].where != DEFAULT_ROOT) put_u16(&b, cfg);
+        if (cfg && *cfg) put_u16(&b, cfg);
         else put_env(&b, "PPCONVERT_ROOT", ".");
         if (table[i].where == USER) {
             put_part(&b, "Users");

@@ -121,6 +121,18 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ConvertingOntoATargetThatCannotBeWrittenThrows()
+        {
+            ConvertPath convert = new ConvertPath(ConvertPath.TypeID.EZGO, "");
+            Directory.CreateDirectory(m_old);
+            File.WriteAllText(convert.g_st7xConvet.strAI_rec.Split('*')[0], "old ai");
+            // A folder where the target file belongs.
+            Directory.CreateDirectory(convert.g_stTarget.strAI_rec.Split('*')[0]);
+
+            Assert.Throws<ExternalException>(() => new LoadDll().ConvertALLData(ref convert.g_st7xConvet, ref convert.g_stTarget, ZipJob.AllKinds));
+        }
+
+        [Fact]
         public void BackupZipUnzipsEachUsersFilesUnderTheSourceNames()
         {
             Directory.CreateDirectory(Path.Combine(m_users, "alice"));
@@ -160,6 +172,7 @@ namespace Security.Tests
             ZipJob.Restore(convert, convert.m_strRestorePath);
 
             Assert.Equal("backed up", File.ReadAllText(target));
+            Assert.StartsWith(Path.Combine(m_root, "cfg"), convert.m_strImportDirectory);
             Assert.False(Directory.Exists(convert.m_strImportDirectory));
         }
     }
