@@ -15,9 +15,10 @@ namespace MideRia
         public AboutWindow()
         {
             InitializeComponent();
-            // Subscribes so the window closes itself when the application shuts down; the handler
-            // is never removed here.
+            // Subscribes so the window closes itself when the application shuts down, until the
+            // window has closed.
             GlobalEvent.OnCloseApp += GlobalEvent_OnCloseApp;
+            Closed += (s, e) => GlobalEvent.OnCloseApp -= GlobalEvent_OnCloseApp;
             tbVersion.Text = SystemInfo.GetVersionInfo();
             tbProtocalVersion.Text = Properties.Resources.ProtocalVersion + @": " + Utility.VIATALK2_PROTOCOL_OVERRIDE;
 

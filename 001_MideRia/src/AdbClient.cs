@@ -81,7 +81,7 @@ namespace MideRia
 
             try
             {
-                var process = new Process();
+                using var process = new Process();
                 process.StartInfo.FileName = ADB_EXE;
                 process.StartInfo.RedirectStandardOutput = true;
                 process.StartInfo.RedirectStandardError = true;

@@ -125,6 +125,7 @@ namespace MideRia
             // Style and audience are sent as combo indexes, so -1 means nothing was selected.
             aiEventArgs.StyleId = cbStyle.SelectedIndex;
             aiEventArgs.AudienceId = cbAudience.SelectedIndex;
+            aiEventArgs.UserPrompt = tbUserPrompt.Text;
             ClosePanel();
             // Closing starts before raising the event, so handlers see IsOpen already false.
             AiOptionSet?.Invoke(this, aiEventArgs);

@@ -327,6 +327,7 @@ namespace MideRia
                         }
                         string strError = Properties.Resources.ResourceManager.GetString("MsgAiRejected", culutre) + Environment.NewLine + message;
                         // No further queued chunks are started after a failure.
+                        tbSource.IsEnabled = true;
                         IsAiWorking = false;
                         this.AiFinished?.Invoke(this, new TextEventArgs
                         {

@@ -347,10 +347,10 @@ namespace MideRia
             MessageBox.Show(errorMessage,
                 MideRia.Properties.Resources.TitleMessage,
                 MessageBoxButton.OK, MessageBoxImage.Warning);
-            // This handler can run on a thread that does not own the mutex. ReleaseMutex then
-            // throws inside the handler.
-            mutex.ReleaseMutex();
             Logger.WriteLog(nameof(Startup), LOG_LEVEL.LL_SERIOUS_ERROR, "OtherExceptions: " + errorMessage);
+            // This handler can run on a thread that does not own the mutex. ReleaseMutex then
+            // throws inside the handler, so the error is logged first.
+            mutex.ReleaseMutex();
         }
         private void SubscribeWpsGoEvents()
         {

@@ -249,7 +249,10 @@ namespace MideRia
         public static void FreeConsole()
         {
             if (isWriteToConsole)
+            {
                 Win32.FreeConsole();
+                isWriteToConsole = false;
+            }
         }
     }
 }

@@ -176,9 +176,11 @@ namespace MideRia
             await sendLock.WaitAsync();
             try
             {
-                if (writer != null)
+                // Read once, since CleanupConnection may clear the field on another thread.
+                var currentWriter = writer;
+                if (currentWriter != null)
                 {
-                    await writer.WriteLineAsync(message.ToJson());
+                    await currentWriter.WriteLineAsync(message.ToJson());
                 }
             }
             catch (IOException)

@@ -34,11 +34,13 @@ namespace MideRia
             {
                 Console.WriteLine($"Connecting {address}...");
                 WriteLog(LOG_LEVEL.LL_NORMAL_LOG, $"Connecting to {address}:{port}...");
+                // A client left from an earlier connection that dropped is closed first.
+                tcpClient?.Close();
                 tcpClient = new TcpClient();
 
                 if (timeoutMs <= 0) timeoutMs = connectTimeoutMs;
                 // The delay and the connect attempt race; whichever finishes first decides the
-                // result, and a slow connect that loses is not cancelled.
+                // result, and a slow connect that loses is ended by closing the client.
                 Task cancelTask = Task.Delay(timeoutMs);
                 Task connectTask = tcpClient.ConnectAsync(address, port);
                 await Task.WhenAny(connectTask, cancelTask);
@@ -48,6 +50,7 @@ namespace MideRia
                 if (cancelTask.IsCompleted)
                 {
                     cancelTask.Dispose();
+                    tcpClient.Close();
                     Console.WriteLine($"TCP connect timeout {timeoutMs} ms.");
                     WriteLog(LOG_LEVEL.LL_SUB_FUNC, $"TCP connect timeout {timeoutMs} ms.");
                     return false;
@@ -141,12 +144,12 @@ namespace MideRia
             while (isConnected && stream != null)
             {
                 // 沒有連線狀態下跳出處理
-                if (!tcpClient.Connected)
+                if (tcpClient?.Connected != true)
                 {
                     isConnected = false;
                     Console.WriteLine("Server disconnected.");
                     WriteLog(LOG_LEVEL.LL_SUB_FUNC, $"Tcp client is disconnected.");
-                    ServerDisconnected?.Invoke(null, null);
+                    if (!isDisposed) ServerDisconnected?.Invoke(null, null);
                     return;
                 }
 
@@ -254,6 +257,9 @@ namespace MideRia
         public void Dispose()
         {
             Console.WriteLine($"TCP Dispose...");
+            // Set first, before any handle is closed, and read by the read loop to tell a
+            // disposal from a real drop.
+            isDisposed = true;
             //關閉連線
             isConnected = false;
 
@@ -265,10 +271,6 @@ namespace MideRia
             tcpClient?.Close();
             tcpClient?.Dispose();
             tcpClient = null;
-
-            // Set last, after both handles are closed, and read by the read loop to tell a
-            // disposal from a real drop.
-            isDisposed = true;
 
             Console.WriteLine($"TCP Dispose... done.");
         }

@@ -206,8 +206,7 @@ namespace MideRia
 
                 // Subscribe to events handler.
                 wsClient.OnMessage += WsClient_OnMessage;
-                // isConnected becomes true only inside OnOpen, not after Connect returns, so a
-                // true return here only means no exception was thrown.
+                // isConnected becomes true only inside OnOpen, which runs within Connect.
                 wsClient.OnOpen += WsClient_OnOpen;
                 wsClient.OnClose += WsClient_OnClose;
                 wsClient.OnError += WsClient_OnError;
@@ -215,9 +214,10 @@ namespace MideRia
                 // まずは通信接続
                 wsClient.Connect();
                 // websocket-sharp's Connect blocks until the handshake ends; a refused handshake
-                // reports through OnError and OnClose rather than by throwing.
+                // reports through OnError and OnClose rather than by throwing, so the result is
+                // whether OnOpen ran.
                 WriteLog(LOG_LEVEL.LL_NORMAL_LOG, "Connect()... done.");
-                return true;
+                return isConnected;
             }
             catch (Exception e)
             {
@@ -475,14 +475,15 @@ namespace MideRia
             }
 
             // Requests are sent one at a time: a new send waits in 100 ms steps until the previous
-            // server reply, and any pending pen reply, has arrived.
-            while (isWaitForServer || isWaitForPen)
+            // server reply, and any pending pen reply, has arrived, or until the socket's wait
+            // time has passed, so a reply that never comes does not block every later request.
+            int waitedMs = 0;
+            while ((isWaitForServer || isWaitForPen) && waitedMs < HEARTBEAT_INTERVAL_S * 1000)
             {
                 Console.WriteLine("wait... isWaitForServer=" + isWaitForServer + ", isWaitForPen=" + isWaitForPen);
                 await Task.Delay(WAIT_MS);
+                waitedMs += WAIT_MS;
             }
-            // There is no timeout. If no reply ever arrives, only OnError, OnClose, Close or the
-            // Request* resets release this wait.
             isWaitForServer = true;
 
             // Only Message commands expect a pen answer, so only they set the pen wait and become
@@ -504,14 +505,15 @@ namespace MideRia
 
             try
             {
-                // The wait flags are already set; if Send throws they stay set, and later sends
-                // block until a reply or a reset clears them.
                 wsClient.Send(jsonRequest);
                 return true;
             }
             catch (Exception e)
             {
                 WriteLog(LOG_LEVEL.LL_SERIOUS_ERROR, "Websocket send error: " + e.Message);
+                // Nothing was sent, so no reply will clear the wait flags set above.
+                isWaitForServer = false;
+                isWaitForPen = false;
                 return false;
             }
         }

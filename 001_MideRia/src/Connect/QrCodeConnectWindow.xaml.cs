@@ -43,8 +43,9 @@ namespace MideRia.Connect
         private readonly DispatcherTimer timeoutTimer;
 
         /// <summary>
-        /// With no USB serial the window closes at once and timeoutTimer stays null. The Loaded
-        /// handler repeats the check and returns before anything touches the timer.
+        /// With no USB serial the window closes at once and timeoutTimer stays null, which the
+        /// Closing handler allows for. The Loaded handler repeats the check and returns before
+        /// anything touches the timer.
         /// </summary>
         public QrCodeConnectWindow()
         {
@@ -452,7 +453,7 @@ namespace MideRia.Connect
         /// </summary>
         private void QrCodeConnectWindow_OnClosing(object? sender, CancelEventArgs e)
         {
-            timeoutTimer.Stop();
+            timeoutTimer?.Stop();
             WpsGoClient.ServerConnected -= WpsGoClient_ServerConnected;
             WpsGoClient.Paired -= WpsGoClient_Paired;
             WpsGoClient.Found -= WpsGoClient_Found;

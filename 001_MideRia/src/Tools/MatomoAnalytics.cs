@@ -503,10 +503,13 @@ namespace MideRia.Tools
             try
             {
                 DateTime dt = Properties.Settings.Default.LastLaunchTime;
+                // The launch time is kept only when the report was handed to the send worker, so
+                // a launch met by a busy worker is reported again next time.
+                bool queued = true;
 
                 if (dt == DateTime.MinValue)
                 {
-                    TryDoWork(WPS_OP.LaunchDaily);
+                    queued = TryDoWork(WPS_OP.LaunchDaily);
                 }
                 else
                 {
@@ -517,19 +520,22 @@ namespace MideRia.Tools
 
                     if (ts.Days >= 1)
                     {
-                        TryDoWork(WPS_OP.LaunchDaily);
+                        queued = TryDoWork(WPS_OP.LaunchDaily);
                     }
                     else
                     {
                         if (ts.Days == 0)
                         {
-                            TryDoWork(WPS_OP.Launch);
+                            queued = TryDoWork(WPS_OP.Launch);
                         }
                     }
                 }
 
-                Properties.Settings.Default.LastLaunchTime = DateTime.Now;
-                Properties.Settings.Default.Save();
+                if (queued)
+                {
+                    Properties.Settings.Default.LastLaunchTime = DateTime.Now;
+                    Properties.Settings.Default.Save();
+                }
             }
             catch (Exception ex)
             {
@@ -565,7 +571,9 @@ namespace MideRia.Tools
                     ops.Add(WPS_OP.Launch.ToString() + callerName);
             }
 
-            TryDoWork(ops);
+            // As in DaliyUse(), a launch met by a busy send worker keeps the old launch time.
+            if (!TryDoWork(ops))
+                return;
 
             Properties.Settings.Default.LastLaunchTime = DateTime.Now;
             Properties.Settings.Default.Save();
@@ -581,7 +589,7 @@ namespace MideRia.Tools
 
             try
             {
-                RegistryKey localKey = Registry.CurrentUser.OpenSubKey(REGISTRY_PATH);
+                using RegistryKey localKey = Registry.CurrentUser.OpenSubKey(REGISTRY_PATH);
 
                 var value = localKey?.GetValue(@"DoNotTrack", null);
                 if (value != null)
@@ -617,6 +625,7 @@ namespace MideRia.Tools
                     regKey = Registry.CurrentUser.CreateSubKey(REGISTRY_PATH, RegistryKeyPermissionCheck.ReadWriteSubTree);
 
                 regKey.SetValue(@"Uuid", guid.ToString());
+                regKey.Dispose();
 
                 return guid.ToString();
             }
@@ -632,7 +641,7 @@ namespace MideRia.Tools
         {
             try
             {
-                RegistryKey localKey = Registry.CurrentUser.OpenSubKey(REGISTRY_PATH);
+                using RegistryKey localKey = Registry.CurrentUser.OpenSubKey(REGISTRY_PATH);
 
                 var value = localKey?.GetValue(@"Uuid", string.Empty);
 
@@ -657,7 +666,7 @@ namespace MideRia.Tools
                 CreateNoWindow = true
             };
 
-            Process proc = new Process()
+            using Process proc = new Process()
             {
                 StartInfo = psi
             };

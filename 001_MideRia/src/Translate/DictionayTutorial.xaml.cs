@@ -31,6 +31,7 @@ namespace MideRia.Translate
         /// </summary>
         private void DictionayTutorial_OnClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            GlobalEvent.OnCloseApp -= GlobalEvent_OnCloseApp;
             if (chkDontShow.IsChecked == true)
             {
                 Settings.Default.HideDictionaryTip = true;

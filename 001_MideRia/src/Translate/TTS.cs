@@ -522,7 +522,7 @@ namespace MideRia.Translate
             try
             {
                 // speak
-                string strMediaFile = g_strAudioFilePath + DateTime.Now.ToString("yyyyMMdd-hhmmss") + ".wav";
+                string strMediaFile = g_strAudioFilePath + DateTime.Now.ToString("yyyyMMdd-HHmmssfff") + ".wav";
                 int nResult = g_ppspttsnetClass.TTSToAudioFile(iLang, text, strMediaFile);
                 switch (nResult)
                 {
