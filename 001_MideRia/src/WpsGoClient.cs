@@ -497,9 +497,11 @@ namespace MideRia
                 return false;
             }
             
-            // Polls every 100 ms until the previous request is answered; it gives up only when the
-            // link drops, and there is no time limit.
-            while (isWaitForServer || isWaitForPen)
+            // Polls every 100 ms until the previous request is answered, for at most the socket's
+            // wait time, so a reply that never comes does not block every later request; it gives
+            // up when the link drops.
+            DateTime waitUntil = DateTime.Now + client.WaitTime;
+            while ((isWaitForServer || isWaitForPen) && DateTime.Now < waitUntil)
             {
                 Console.WriteLine($"wait... isWaitForServer={isWaitForServer}, isWaitForPen={isWaitForPen}");
                 await Task.Delay(WAIT_MS);

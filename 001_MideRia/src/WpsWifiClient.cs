@@ -477,12 +477,11 @@ namespace MideRia
             // Requests are sent one at a time: a new send waits in 100 ms steps until the previous
             // server reply, and any pending pen reply, has arrived, or until the socket's wait
             // time has passed, so a reply that never comes does not block every later request.
-            int waitedMs = 0;
-            while ((isWaitForServer || isWaitForPen) && waitedMs < HEARTBEAT_INTERVAL_S * 1000)
+            DateTime waitUntil = DateTime.Now + wsClient.WaitTime;
+            while ((isWaitForServer || isWaitForPen) && DateTime.Now < waitUntil)
             {
                 Console.WriteLine("wait... isWaitForServer=" + isWaitForServer + ", isWaitForPen=" + isWaitForPen);
                 await Task.Delay(WAIT_MS);
-                waitedMs += WAIT_MS;
             }
             isWaitForServer = true;
 

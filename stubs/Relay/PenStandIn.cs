@@ -27,6 +27,8 @@ namespace Relay
         public int Battery { get; set; }
         /// <summary>Puts U+FEFF before the device-info JSON, as some pens do.</summary>
         public bool BomBeforeDeviceInfo { get; set; }
+        /// <summary>Answers no request from the app, while its socket stays open.</summary>
+        public bool Silent { get; set; }
 
         public PenStandIn(string url, string id)
         {
@@ -57,7 +59,7 @@ namespace Relay
                     if ((string)packet["Request"] == "DEVICE_CONNECT" && (string)packet["Code"] == "SUCCESS") joined.Set();
                     break;
                 case "SVR_BOARDCAST":
-                    if ((string)packet["Request"] == "APP_SEND_TO_DEVICE") Answer(JObject.Parse((string)packet["Data"]));
+                    if ((string)packet["Request"] == "APP_SEND_TO_DEVICE" && !Silent) Answer(JObject.Parse((string)packet["Data"]));
                     break;
             }
         }

@@ -53,15 +53,15 @@ namespace Security.Tests
         static Task Raised(Action<EventHandler> add, Action<EventHandler> remove, Func<Task> act) =>
             Raised<EventArgs>(h => add(new EventHandler(h)), h => remove(new EventHandler(h)), act);
 
-        static async Task Connect()
+        static async Task Connect(int socketTimeout = 10)
         {
-            Assert.True(WpsGoClient.Connect());
+            Assert.True(WpsGoClient.Connect(socketTimeout));
             await Raised(h => WpsGoClient.ServerConnected += h, h => WpsGoClient.ServerConnected -= h, async () => Assert.True(await WpsGoClient.RequestConnect()));
         }
 
-        static async Task ConnectAndPair(string penId)
+        static async Task ConnectAndPair(string penId, int socketTimeout = 10)
         {
-            await Connect();
+            await Connect(socketTimeout);
             WpsGoClient.PenId = penId;
             await Raised(h => WpsGoClient.Paired += h, h => WpsGoClient.Paired -= h, async () => Assert.True(await WpsGoClient.RequestPair()));
         }
@@ -98,6 +98,17 @@ namespace Security.Tests
 
             WpsGoDeviceInfo info = await Raised<WpsGoDeviceInfo>(h => WpsGoClient.DeviceInfo += h, h => WpsGoClient.DeviceInfo -= h, WpsGoClient.RequestDeviceInfo);
             Assert.Equal("AP158", info.DeviceModel);
+        }
+
+        [Fact]
+        public async Task RequestAfterOneThePenLeftUnansweredIsSentAfterTheWaitTime()
+        {
+            await ConnectAndPair(pen.Id, 1);
+            pen.Silent = true;
+            Assert.True(await WpsGoClient.RequestDeviceInfo().WaitAsync(Wait));
+
+            FindResult found = await Raised<FindResult>(h => WpsGoClient.Found += h, h => WpsGoClient.Found -= h, WpsGoClient.RequestFind);
+            Assert.Equal(DeviceReturnCode.SUCCESS, found.Code);
         }
 
         [Fact]
