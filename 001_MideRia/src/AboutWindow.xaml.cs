@@ -20,7 +20,7 @@ namespace MideRia
             GlobalEvent.OnCloseApp += GlobalEvent_OnCloseApp;
             Closed += (s, e) => GlobalEvent.OnCloseApp -= GlobalEvent_OnCloseApp;
             tbVersion.Text = SystemInfo.GetVersionInfo();
-            tbProtocalVersion.Text = Properties.Resources.ProtocalVersion + @": " + Utility.VIATALK2_PROTOCOL_OVERRIDE;
+            tbProtocalVersion.Text = Properties.Resources.ProtocalVersion + @": " + Utility.VIATALK2_PROTOCOL_VERSION;
 
             var url = SystemInfo.GetProductUrl();
             var run = new Run(url);

@@ -64,8 +64,8 @@ namespace MideRia
         public static bool ForwardPort(string serial, int port)
         {
             // The serial is inserted unquoted, so it must contain no spaces.
-            string header = $"-s {serial} forward tcp:{port} tcp:10071";
-            var res = CallAdb(header);
+            string arguments = $"-s {serial} forward tcp:{port} tcp:10071";
+            var res = CallAdb(arguments);
             if (res == null) return false;
             // After success, output is empty or prints the forwarded host port
             if (res.Length == 0 || (res[0] == "")) return true;

@@ -391,14 +391,14 @@ namespace MideRia
             if (iconContact == null || iconConfirmContactAlert == null || iconConfirmContactOK == null)
                 return;
 
-            string email = tbContact.Text;
+            string contact = tbContact.Text;
             string confirm = tbConfirmContact.Text;
 
-            bool isEmailValid = IsContactFormatValid(email);
+            bool isContactValid = IsContactFormatValid(contact);
             
-            if (!string.IsNullOrEmpty(email))
+            if (!string.IsNullOrEmpty(contact))
             {
-                if (isEmailValid)
+                if (isContactValid)
                 {
                     iconContactOK.Visibility = Visibility.Visible;
                     iconContact.Visibility = Visibility.Collapsed;
@@ -420,7 +420,7 @@ namespace MideRia
                 bool isConfirmValid = IsContactFormatValid(confirm);
                 // The confirm icon shows OK only when the confirmation is valid on its own and
                 // exactly equals the first field, untrimmed.
-                if (isConfirmValid && email == confirm)
+                if (isConfirmValid && contact == confirm)
                 {
                     iconConfirmContactOK.Visibility = Visibility.Visible;
                     iconConfirmContactAlert.Visibility = Visibility.Collapsed;

@@ -206,8 +206,7 @@ namespace MideRia
                     // including when it is empty.
                     if (e?.Args != null && e.Args.Length > 3 && e.Args[3].StartsWith("-hw=", StringComparison.OrdinalIgnoreCase))
                     {
-                        var hw_string = e.Args[3].Substring(4); 
-                        SystemInfo.hw_string = hw_string;
+                        SystemInfo.hw_string = e.Args[3].Substring(4);
                     }
                     // Closing the last window must not end the app, since dialogs come and go. The
                     // app ends only through explicit Shutdown calls.
@@ -255,7 +254,7 @@ namespace MideRia
                             // The override must be a plain integer. A parse or read failure leaves
                             // the earlier value unchanged. CheckProtocolVersion compares the pen's
                             // version against this value.
-                            Utility.VIATALK2_PROTOCOL_OVERRIDE = int.Parse(sProtocalVer);
+                            Utility.VIATALK2_PROTOCOL_VERSION = int.Parse(sProtocalVer);
                             Logger.WriteLog(nameof(Startup), LOG_LEVEL.LL_TRACE_LOG,
                                 "Using protocal version=" + sProtocalVer);
                         }
@@ -636,7 +635,7 @@ namespace MideRia
                         UnsubscribeWpsGoEvents();
                         WpsGoClient.Close(true);
                         Settings.Default.LastPenId = null;
-                        Settings.Default.LastConnectType = 0;
+                        Settings.Default.LastConnectType = (int)ConnectType.None;
                         Settings.Default.LastFwVersion = null;
                         Settings.Default.LastModel = null;
                         Settings.Default.LastProtocalVer = 1;
@@ -648,7 +647,7 @@ namespace MideRia
                         // SNCleared is sent before the message window opens, so the client learns
                         // of the reset even while the dialog is still showing.
                         await pipeServer.SendAsync(PipeMessage.CreateEvent("SNCleared", null));
-                        var dismissedOnSwitchLanguage = await Dispatcher.InvokeAsync(() =>
+                        var dismissedExternally = await Dispatcher.InvokeAsync(() =>
                         {
                             var msgWindow = new DismissableMessageWindow(
                                 MideRia.Properties.Resources.MsgClearedSN,
@@ -660,7 +659,7 @@ namespace MideRia
                         });
                         // The connect flow reopens only when the user closed the message. If a new
                         // command closed it, that command decides what happens next.
-                        if (!dismissedOnSwitchLanguage)
+                        if (!dismissedExternally)
                         {
                             await HandleShowConnectAsync();
                         }
@@ -1049,7 +1048,7 @@ namespace MideRia
             // A pen protocol newer than this PC's expected version offers the download page. An
             // older one asks for the mobile app to be updated. Equal versions or an unknown
             // version show nothing.
-            if (WpsGoClient.LastProtocalVersion.Value > Utility.VIATALK2_PROTOCOL_OVERRIDE)
+            if (WpsGoClient.LastProtocalVersion.Value > Utility.VIATALK2_PROTOCOL_VERSION)
             {
                 Dispatcher.BeginInvoke((Action)(() =>
                 {
@@ -1062,7 +1061,7 @@ namespace MideRia
                     }
                 }));
             }
-            else if (WpsGoClient.LastProtocalVersion.Value < Utility.VIATALK2_PROTOCOL_OVERRIDE)
+            else if (WpsGoClient.LastProtocalVersion.Value < Utility.VIATALK2_PROTOCOL_VERSION)
             {
                 Dispatcher.BeginInvoke((Action)(() =>
                 {

@@ -15,7 +15,7 @@ public partial class DismissableMessageWindow : Window
     {
         InitializeComponent();
         TextBlock_Message.Text = message;
-        Image_MessageBox.Source = (ImageSource)IconUtilities.GetIcon(image);
+        Image_MessageBox.Source = IconUtilities.GetIcon(image);
         Button_OK.Focus();
     }
 

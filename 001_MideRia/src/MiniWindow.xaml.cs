@@ -53,7 +53,7 @@ public partial class MiniWindow
 		myHandle = window.Handle;
 		// -20 is GWL_EXSTYLE; adding WS_EX_NOACTIVATE keeps clicks on the window from taking focus
 		// away from other windows.
-		int exStyle = (int)Win32.GetWindowLong(this.myHandle, -20); // GWL_EXSTYLE
+		int exStyle = Win32.GetWindowLong(this.myHandle, -20); // GWL_EXSTYLE
 		exStyle |= 0x08000000; // WS_EX_NOACTIVATE
 		Win32.SetWindowLong(this.myHandle, -20, exStyle);
 

@@ -32,52 +32,47 @@ namespace MideRia
 
         public static Packet CreateRegisterPacket(string uid)
         {
-            var packet = new Packet
+            return new Packet
             {
                 cmd = Command.Register,
                 body = new RegisterBody { uid = uid, type = 1 }
             };
-            return packet;
         }
 
         public static Packet CreateBindPacket(string uid, string penId)
         {
-            var packet = new Packet
+            return new Packet
             {
                 cmd = Command.Bind,
                 body = new BindBody { uid = uid, penid = penId }
             };
-            return packet;
         }
 
         public static Packet CreateGetClientPacket(string penId)
         {
-            var packet = new Packet
+            return new Packet
             {
                 cmd = Command.GetConnectedClient,
                 body = new GetClientBody { penid = penId }
             };
-            return packet;
         }
 
         public static Packet CreateDeviceInfoPacket(string uid, string penId)
         {
-            var packet = new Packet
+            return new Packet
             {
                 cmd = Command.Message,
                 body = new MessageBody { msgType = Message.DeviceInfo, fromUid = uid, toUid = penId, text = "" }
             };
-            return packet;
         }
 
         public static Packet CreateBatteryPacket(string uid, string penId)
         {
-            var packet = new Packet
+            return new Packet
             {
                 cmd = Command.Message,
                 body = new MessageBody { msgType = Message.Battery, fromUid = uid, toUid = penId, text = "" }
             };
-            return packet;
         }
 
         public static Packet CreateScanLanguagePacket(string uid, string penId, int langId)
@@ -85,30 +80,28 @@ namespace MideRia
             // The text is a literal string, not a serialized object: langId 3 gives "{ scanLang: 3
             // }".
             var text = @"{ scanLang: " + langId.ToString() + " }";
-            var packet = new Packet
+            return new Packet
             {
                 cmd = Command.Message,
                 body = new MessageBody { msgType = Message.SetLanguage, fromUid = uid, toUid = penId, text = text }
             };
-            return packet;
         }
 
         public static Packet CreateUiLanguagePacket(string uid, string penId, int langId)
         {
             var text = @"{ uiLang: " + langId.ToString() + " }";
-            var packet = new Packet
+            return new Packet
             {
                 cmd = Command.Message,
                 body = new MessageBody { msgType = Message.SetUiLanguage, fromUid = uid, toUid = penId, text = text }
             };
-            return packet;
         }
 
         public static Packet CreateDirectionPacket(string uid, string penId, bool isRightHand)
         {
             // Here text holds a MessageText object instead of a string, so it is serialized as a
             // nested object.
-            var packet = new Packet
+            return new Packet
             {
                 cmd = Command.Message,
                 body = new MessageBody
@@ -119,14 +112,13 @@ namespace MideRia
                     text = new MessageText { direction = isRightHand }
                 }
             };
-            return packet;
         }
 
         public static Packet CreateShutdownPacket(string uid, string penId, ShutdownTime time)
         {
             // timeType carries the enum's underlying integer, so renumbering ShutdownTime or
             // SleepTime changes what the pen receives.
-            var packet = new Packet
+            return new Packet
             {
                 cmd = Command.Message,
                 body = new MessageBody
@@ -137,12 +129,11 @@ namespace MideRia
                     text = new MessageText { timeType = (int)time },
                 }
             };
-            return packet;
         }
 
         public static Packet CreateSleepPacket(string uid, string penId, SleepTime time)
         {
-            var packet = new Packet
+            return new Packet
             {
                 cmd = Command.Message,
                 body = new MessageBody
@@ -153,7 +144,6 @@ namespace MideRia
                     text = new MessageText { timeType = (int)time },
                 }
             };
-            return packet;
         }
 
         /// <summary>
@@ -161,11 +151,10 @@ namespace MideRia
         /// </summary>
         public static Packet CreateHeartbeatPacket()
         {
-            var packet = new Packet
+            return new Packet
             {
                 cmd = Command.Heatbeat
             };
-            return packet;
         }
 
         /// <summary>

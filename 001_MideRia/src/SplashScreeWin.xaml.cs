@@ -140,7 +140,7 @@ namespace MideRia
             if (Properties.Settings.Default.LastProtocalVer == 0)
             {
                 Properties.Settings.Default.LastPenId = null;
-                Properties.Settings.Default.LastConnectType = 0;
+                Properties.Settings.Default.LastConnectType = (int)ConnectType.None;
                 Properties.Settings.Default.LastFwVersion = null;
                 Properties.Settings.Default.LastModel = null;
                 Properties.Settings.Default.HideStartupTip = false;

@@ -41,15 +41,15 @@ namespace MideRia
                 if (timeoutMs <= 0) timeoutMs = connectTimeoutMs;
                 // The delay and the connect attempt race; whichever finishes first decides the
                 // result, and a slow connect that loses is ended by closing the client.
-                Task cancelTask = Task.Delay(timeoutMs);
+                Task timeoutTask = Task.Delay(timeoutMs);
                 Task connectTask = tcpClient.ConnectAsync(address, port);
-                await Task.WhenAny(connectTask, cancelTask);
+                await Task.WhenAny(connectTask, timeoutTask);
 
                 // Checked before Connected, so a connect finishing in the same instant as the
                 // timeout is still reported as a timeout.
-                if (cancelTask.IsCompleted)
+                if (timeoutTask.IsCompleted)
                 {
-                    cancelTask.Dispose();
+                    timeoutTask.Dispose();
                     tcpClient.Close();
                     Console.WriteLine($"TCP connect timeout {timeoutMs} ms.");
                     WriteLog(LOG_LEVEL.LL_SUB_FUNC, $"TCP connect timeout {timeoutMs} ms.");

@@ -207,7 +207,7 @@ namespace MideRia
 
     #endregion
 
-    #region Pen request type (for Message text can be vague over requestType etc. colliding so added PenRequestType)
+    #region Pen request type
 
     /// <summary>
     /// Numbers overlap Message: 100 is ScanResult there but GetDeviceInfo here, so a raw number

@@ -368,8 +368,7 @@ namespace MideRia
             else
             {
                 Console.WriteLine("Check last commend fail! code=" + sContent.code);
-                string str = JsonConvert.SerializeObject(lastCommand);
-                Console.WriteLine("Last command= " + str);
+                Console.WriteLine("Last command= " + JsonConvert.SerializeObject(lastCommand));
                 JObject obj = JObject.Parse(sContent.data);
                 Console.WriteLine("Last data= " + obj);
                 WriteLog(LOG_LEVEL.LL_SUB_FUNC, "DoServerResponseContent() code=" + sContent.code);
@@ -439,12 +438,12 @@ namespace MideRia
                         break;
                     case Message.SetUiLanguage:
                         JObject obj = JObject.Parse(response.body.content);
-                        JToken tmp = obj.GetValue("text");
+                        JToken textToken = obj.GetValue("text");
                         // A SetUiLanguage reply with an empty or missing text field is raised as
                         // BatteryLow instead of device info.
-                        if ((tmp != null) && (!string.IsNullOrEmpty(tmp.ToString())))
+                        if ((textToken != null) && (!string.IsNullOrEmpty(textToken.ToString())))
                         {
-                            DeviceContent uContent = ((JToken)obj).ToObject<DeviceContent>();
+                            DeviceContent uContent = obj.ToObject<DeviceContent>();
                             DeviceInfo?.Invoke(null, new DeviceInfoEventArgs(uContent.text, content.msgType, ConnectType.WebSocket));
                         }
                         else
@@ -544,16 +543,16 @@ namespace MideRia
             if (isHeartbeatBattery)
             {
                 // send getBattery packet since Request_LongPolling will cause 0 battery
-                Packet packet1 = Packet.CreateBatteryPacket(Uid, PenIdWithRegion);
+                Packet batteryPacket = Packet.CreateBatteryPacket(Uid, PenIdWithRegion);
                 // The call is not awaited, so the tick handler does not block the dispatcher.
-                SendRequest(packet1);
+                SendRequest(batteryPacket);
                 isHeartbeatBattery = false;
             }
             else
             {
                 // HeartBeat packet has no Penid
-                Packet packet2 = Packet.CreateHeartbeatPacket();
-                SendRequest(packet2);
+                Packet heartbeatPacket = Packet.CreateHeartbeatPacket();
+                SendRequest(heartbeatPacket);
                 // The battery query is alternated in only while the pen is connected, so each
                 // server heartbeat is followed by one battery read.
                 if (isPenConnected) isHeartbeatBattery = true;
@@ -622,8 +621,8 @@ namespace MideRia
         {
             // Clearing the pen wait keeps a lost pen reply from blocking registration.
             isWaitForPen = false;
-            Packet registerPacker = Packet.CreateRegisterPacket(Uid);
-            return await SendRequest(registerPacker);
+            Packet registerPacket = Packet.CreateRegisterPacket(Uid);
+            return await SendRequest(registerPacket);
         }
 
         /// <summary>
@@ -652,8 +651,8 @@ namespace MideRia
         public static async Task<bool> RequestBattery()
         {
             if (!isConnected) return false;
-            Packet p = Packet.CreateBatteryPacket(Uid, PenIdWithRegion);
-            return await SendRequest(p);
+            Packet batteryPacket = Packet.CreateBatteryPacket(Uid, PenIdWithRegion);
+            return await SendRequest(batteryPacket);
         }
         /// <summary>
         /// Request for set current language
@@ -678,8 +677,8 @@ namespace MideRia
         /// </summary>
         public static async Task<bool> RequestSetDirection(bool isRightHand)
         {
-            Packet langPacket = Packet.CreateDirectionPacket(Uid, PenIdWithRegion, isRightHand);
-            return await SendRequest(langPacket);
+            Packet directionPacket = Packet.CreateDirectionPacket(Uid, PenIdWithRegion, isRightHand);
+            return await SendRequest(directionPacket);
         }
 
         /// <summary>

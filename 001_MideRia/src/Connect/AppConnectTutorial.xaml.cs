@@ -25,7 +25,7 @@ namespace MideRia.Connect
         /// Shows the install page with the pairing QR code (the code names no other download link).
         /// QrCodeControl builds and caches the code when the connect window loads.
         /// </summary>
-        public Task ConnectAndGenerateQrCode()
+        public Task ShowInstallPage()
         {
             askGrid.Visibility = Visibility.Collapsed;
             installGrid.Visibility = Visibility.Visible;
@@ -44,7 +44,7 @@ namespace MideRia.Connect
 
         private async void BtnNo_OnClick(object sender, RoutedEventArgs e)
         {
-            await ConnectAndGenerateQrCode();
+            await ShowInstallPage();
         }
 
         private void BtnNext_OnClick(object sender, RoutedEventArgs e)

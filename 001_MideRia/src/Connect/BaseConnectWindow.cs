@@ -5,7 +5,7 @@ namespace MideRia.Connect;
 public class BaseConnectWindow : Window
 {
     /// <summary>
-    /// In the window code shown, only a completed language step sets this to true.
+    /// Set to true when the window closes on a successful connect.
     /// </summary>
     public bool Success { get; internal set; } = false;
 }

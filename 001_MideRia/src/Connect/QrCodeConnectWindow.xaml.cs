@@ -404,8 +404,7 @@ namespace MideRia.Connect
             isPaired = false;
             timeoutTimer.Stop();
 
-            var msg = Properties.Resources.MsgDisconnected;
-            if (e != EventArgs.Empty) EnableConnectOnUi(msg);
+            if (e != EventArgs.Empty) EnableConnectOnUi(Properties.Resources.MsgDisconnected);
             GlobalEvent.CurrentConnectType = ConnectType.None;
 
             Dispatcher.Invoke(() =>
@@ -422,8 +421,7 @@ namespace MideRia.Connect
 
         private void WpsGoClient_ServerDisconnected(object? sender, MessageArgs e)
         {
-            var msg = Properties.Resources.MsgDisconnected;
-            EnableConnectOnUi(msg);
+            EnableConnectOnUi(Properties.Resources.MsgDisconnected);
             GlobalEvent.CurrentConnectType = ConnectType.None;
             isRegistered = false;
             isPaired = false;
@@ -565,7 +563,7 @@ namespace MideRia.Connect
         {
             Dispatcher.Invoke(() =>
             {
-                var result = MessageBox.Show(Properties.Resources.MsgPcNeedUpdate, Properties.Resources.TitleMessage, MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show(Properties.Resources.MsgPcNeedUpdate, Properties.Resources.TitleMessage, MessageBoxButton.OK, MessageBoxImage.Information);
                 Utility.GoURL(SystemInfo.DownloadURL, null);
                 Close();
             });
@@ -586,7 +584,7 @@ namespace MideRia.Connect
             }
             else
             {
-                await appConnectTutorial.ConnectAndGenerateQrCode();
+                await appConnectTutorial.ShowInstallPage();
             }
 
             qrControl.Visibility = Visibility.Collapsed;

@@ -15,8 +15,7 @@ namespace MideRia.Connect
     public partial class WpsGoConnectWindow
     {
         /// <summary>
-        /// Serves both as the timeout in seconds and as the required pen id length of 10
-        /// characters.
+        /// The connect timeout in seconds.
         /// </summary>
         private const int STOP_TIMEOUT = 10;
         private const int CLEAR_TIMEOUT = 5;
@@ -73,7 +72,7 @@ namespace MideRia.Connect
             hSource?.AddHook(WndProc);
 
             // At least 10 characters keeps both 5-character substrings below within range.
-            if (!string.IsNullOrEmpty( Settings.Default.LastPenId) && Settings.Default.LastPenId.Length >= STOP_TIMEOUT)
+            if (!string.IsNullOrEmpty( Settings.Default.LastPenId) && Settings.Default.LastPenId.Length >= 10)
             {
                 WpsGoClient.Close(true);
                 tbPenId1.Text = Settings.Default.LastPenId.Substring(0,5);
@@ -145,7 +144,7 @@ namespace MideRia.Connect
             WpsGoClient.PenId = tbPenId1.Text + tbPenId2.Text;
             
             // Only ids under 10 characters are rejected here.
-            if (WpsGoClient.PenId.Length < STOP_TIMEOUT)
+            if (WpsGoClient.PenId.Length < 10)
             {
                 MessageBox.Show(this, Properties.Resources.MsgPenIdWrong, Properties.Resources.TitleMessage, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 // Re-enables the inputs because the automatic path arrives with the panel still
@@ -154,8 +153,7 @@ namespace MideRia.Connect
                 return;
             }
 
-            var isConnected = Win32.IsConnectedToInternet();
-            if (!isConnected)
+            if (!Win32.IsConnectedToInternet())
             {
                 MessageBox.Show(this, Properties.Resources.MsgCheckInternetOnConnect, Properties.Resources.TitleMessage, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 btnConnect.IsEnabled = panelPenId.IsEnabled = true;
@@ -295,16 +293,13 @@ namespace MideRia.Connect
             isRegistered = false;
             timeoutTimer.Stop();
             
-            var message = Properties.Resources.MsgDisconnected;
-            EnableConnectOnUi(message);
+            EnableConnectOnUi(Properties.Resources.MsgDisconnected);
             GlobalEvent.CurrentConnectType = ConnectType.None;
         }
 
         private void WpsGoClient_ServerDisconnected(object sender, MessageArgs e)
         {
-            var message = Properties.Resources.MsgDisconnected;
-
-            EnableConnectOnUi(message);
+            EnableConnectOnUi(Properties.Resources.MsgDisconnected);
             GlobalEvent.CurrentConnectType = ConnectType.None;
             // The handler stays attached; the next click removes and re-adds it.
             isRegistered = false;

@@ -50,8 +50,7 @@ namespace MideRia.Connect
                 WpsWifiClient.Uid = Tools.Uid.GenerateUid();
             if (WpsWifiClient.IsChina)
             {
-                var bmi = new BitmapImage(new Uri("pack://application:,,,/Images/connect/引導精靈_SCH.bmp"));
-                connectImage.Source = bmi;
+                connectImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/connect/引導精靈_SCH.bmp"));
             }
 
             // USB replies use the same handlers, so both transports follow one chain: device info,
@@ -78,7 +77,7 @@ namespace MideRia.Connect
             WpsWifiClient.ServerDisconnected -= WpsWifiClient_ServerDisconnected;
             // A client that did not reach the pen is closed. A connected one keeps running and is
             // remembered. USB is checked second, so if both are connected, LastConnectType ends as
-            // 2.
+            // ADB.
             if (!WpsWifiClient.IsPenConnected)
             {
                 WpsWifiClient.Close();
@@ -86,7 +85,7 @@ namespace MideRia.Connect
             else
             {
                 WpsWifiClient.ResumeHeartBeat();
-                Settings.Default.LastConnectType = 1;
+                Settings.Default.LastConnectType = (int)ConnectType.WebSocket;
             }
 
             UsbTcpClientManager.DeviceInfo -= WpsWifiClient_DeviceInfo;
@@ -98,7 +97,7 @@ namespace MideRia.Connect
             else
             {
                 UsbTcpClientManager.ResumeHeartBeat();
-                Settings.Default.LastConnectType = 2;
+                Settings.Default.LastConnectType = (int)ConnectType.ADB;
             }
             // Keeps a late timer tick from tearing down clients after the window is gone.
             isClosed = true;
@@ -135,7 +134,7 @@ namespace MideRia.Connect
                 return;
             }
             // The length check guards the two Substring calls below.
-            if (!string.IsNullOrEmpty(Settings.Default.LastPenId) && Settings.Default.LastPenId.Length >= STOP_TIMEOUT)
+            if (!string.IsNullOrEmpty(Settings.Default.LastPenId) && Settings.Default.LastPenId.Length >= 10)
             {
                 WpsWifiClient.Close(true);
                 tbPenId1.Text = Settings.Default.LastPenId.Substring(0, 5);
@@ -198,7 +197,7 @@ namespace MideRia.Connect
             }
             WpsWifiClient.PenId = tbPenId1.Text + tbPenId2.Text;
             // Both halves together must give ten characters.
-            if (WpsWifiClient.PenId.Length < STOP_TIMEOUT)
+            if (WpsWifiClient.PenId.Length < 10)
             {
                 MessageBox.Show(this, Properties.Resources.MsgPenIdWrong, Properties.Resources.TitleMessage, MessageBoxButton.OK,
                     MessageBoxImage.Information);
@@ -206,8 +205,7 @@ namespace MideRia.Connect
                 return;
             }
 
-            var isConnected = Win32.IsConnectedToInternet();
-            if (!isConnected)
+            if (!Win32.IsConnectedToInternet())
             {
                 MessageBox.Show(this, Properties.Resources.MsgCheckInternetOnConnect, Properties.Resources.TitleMessage, MessageBoxButton.OK,
                     MessageBoxImage.Information);
@@ -422,15 +420,13 @@ namespace MideRia.Connect
             WpsWifiClient.Close();
             // The next attempt must register again instead of going straight to bind.
             isRegistered = false;
-            var msg = Properties.Resources.MsgDisconnected;
-            EnableConnectOnUi(msg);
+            EnableConnectOnUi(Properties.Resources.MsgDisconnected);
             GlobalEvent.CurrentConnectType = ConnectType.None;
         }
 
         private void WpsWifiClient_ServerDisconnected(object sender, MessageArgs e)
         {
-            var msg = Properties.Resources.MsgDisconnected;
-            EnableConnectOnUi(msg);
+            EnableConnectOnUi(Properties.Resources.MsgDisconnected);
             GlobalEvent.CurrentConnectType = ConnectType.None;
             isRegistered = false;
         }

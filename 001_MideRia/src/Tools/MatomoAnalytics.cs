@@ -58,13 +58,13 @@ namespace MideRia.Tools
 
             sendWorker = new BackgroundWorker();
             sendWorker.WorkerSupportsCancellation = false;
-            sendWorker.DoWork += new DoWorkEventHandler(SendWorker_DoWork);
-            sendWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(Worker_RunWorkerCompleted);
+            sendWorker.DoWork += SendWorker_DoWork;
+            sendWorker.RunWorkerCompleted += Worker_RunWorkerCompleted;
 
             eventWorker = new BackgroundWorker();
             eventWorker.WorkerSupportsCancellation = false;
-            eventWorker.DoWork += new DoWorkEventHandler(EventWorker_DoWork);
-            eventWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(Worker_RunWorkerCompleted);
+            eventWorker.DoWork += EventWorker_DoWork;
+            eventWorker.RunWorkerCompleted += Worker_RunWorkerCompleted;
         }
 
         private static bool TryDoWork<T>(T op) where T : Enum
@@ -284,7 +284,6 @@ namespace MideRia.Tools
 
             if (result != null)
             {
-                bool first = false;
             }
         }
 
@@ -373,9 +372,9 @@ namespace MideRia.Tools
             if (doNotTrack)
                 return;
 
-            string op2 = $"{op}/{dict}/From_{sourceLang}/To_{destLang}";
+            string operation = $"{op}/{dict}/From_{sourceLang}/To_{destLang}";
 
-            TryDoWork(new List<string>() { op2 });
+            TryDoWork(new List<string>() { operation });
         }
 
         internal static void TrackButtonToBuffer()

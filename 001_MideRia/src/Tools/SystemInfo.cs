@@ -30,9 +30,7 @@ namespace MideRia.Tools
                 CpuClrNet45.CpuId cpuid = new CpuClrNet45.CpuId();
                 // The leading blank line separates this section from the one before it in
                 // GetFullSystemInfo.
-                string info = "\n\n[CPU Info]\n" + cpuid.GetName();
-
-                return info;
+                return "\n\n[CPU Info]\n" + cpuid.GetName();
             }
             catch
             { }
@@ -65,13 +63,11 @@ namespace MideRia.Tools
             long WorkingSet = proc.WorkingSet64 / 1024 / 1024;
 
             Microsoft.VisualBasic.Devices.ComputerInfo ci = new Microsoft.VisualBasic.Devices.ComputerInfo();
-            ulong totalMemory = ci.AvailablePhysicalMemory / 1024 / 1024;
-            ulong availableMemory = ci.TotalPhysicalMemory / 1024 / 1024;
+            ulong availableMemory = ci.AvailablePhysicalMemory / 1024 / 1024;
+            ulong totalMemory = ci.TotalPhysicalMemory / 1024 / 1024;
 
-            string memoryInfo = string.Format("\n\n[Memory Info]\nPagedMemorySize = {0} MB\nWorkingSet = {1} MB\nTotalMemory = {2} MB\nAvailableMemory = {3} MB",
-                                                     PagedMemorySize, WorkingSet, availableMemory, totalMemory);
-
-            return memoryInfo;
+            return string.Format("\n\n[Memory Info]\nPagedMemorySize = {0} MB\nWorkingSet = {1} MB\nTotalMemory = {2} MB\nAvailableMemory = {3} MB",
+                                                     PagedMemorySize, WorkingSet, totalMemory, availableMemory);
         }
 
         public static string GetOSInfo()
@@ -88,12 +84,12 @@ namespace MideRia.Tools
 
             try
             {
-                using (var reader = Process.Start(psi))
+                using (var process = Process.Start(psi))
                 {
-                    text = reader.StandardOutput.ReadToEnd();
+                    text = process.StandardOutput.ReadToEnd();
                     // Output is read to the end before waiting, so a full output pipe cannot block
                     // the child process.
-                    reader.WaitForExit();
+                    process.WaitForExit();
                 }
 
                 // Line breaks are removed so the tool's output stays on one line. The trailing
@@ -163,10 +159,10 @@ namespace MideRia.Tools
 
             try
             {
-                using (var reader = Process.Start(psi))
+                using (var process = Process.Start(psi))
                 {
-                    text = reader.StandardOutput.ReadToEnd();
-                    reader.WaitForExit();
+                    text = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
                 }
 
                 // Only the "Microsoft Windows NT " prefix is removed here. Any other output fails
@@ -190,8 +186,7 @@ namespace MideRia.Tools
             // throws, and nothing in GetOSInfo catches that.
             using (RegistryKey ndpKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full\"))
             {
-                int releaseKey = Convert.ToInt32(ndpKey.GetValue("Release"));
-                return releaseKey;
+                return Convert.ToInt32(ndpKey.GetValue("Release"));
             }
         }
 
@@ -278,8 +273,7 @@ namespace MideRia.Tools
 
         public static string GetVersionInfo()
         {
-            string verInfo = "v" + Assembly.GetExecutingAssembly().GetName().Version.ToString(3);
-            return verInfo;    
+            return "v" + Assembly.GetExecutingAssembly().GetName().Version.ToString(3);
         }
 
         public static string GetUpdateVersionInfo()
@@ -288,9 +282,7 @@ namespace MideRia.Tools
 
             // Components are joined without separators. For example, version 1.2.3 gives "123",
             // and both 1.10.3 and 11.0.3 give "1103".
-            var version_str = $"{version.Major}{version.Minor}{version.Build}";
-
-            return version_str;
+            return $"{version.Major}{version.Minor}{version.Build}";
         }
 
         public static string GetLogPath()
@@ -527,17 +519,13 @@ namespace MideRia.Tools
         public static string GetConnectFaqlUrl()
         {
             // Language-specific support section for connection help.
-            string baseUrl = GetZendeskBaseUrl() + "sections/4402746157337"; //connect faq section
-
-            return baseUrl;
+            return GetZendeskBaseUrl() + "sections/4402746157337"; //connect faq section
         }
 
         public static string GetFirewallFaqlUrl()
         {
             // Language-specific support article about firewalls.
-            string baseUrl = GetZendeskBaseUrl() + "articles/4403089350297"; //firewall faq
-
-            return baseUrl;
+            return GetZendeskBaseUrl() + "articles/4403089350297"; //firewall faq
         }
 
         public static string GetTutorialUrl()
@@ -589,9 +577,7 @@ namespace MideRia.Tools
 
             // The result ends with "/" so callers can append "sections/..." or "articles/..."
             // directly.
-            var url = "https://support.example/hc/" + lang + "/";
-
-            return url;
+            return "https://support.example/hc/" + lang + "/";
         }
     }
 }

@@ -19,7 +19,7 @@ namespace MideRia.Tools
         /// <summary>
         /// The pen protocol version this side speaks; protocal.txt beside the exe overrides it.
         /// </summary>
-        public static int VIATALK2_PROTOCOL_OVERRIDE = 2;
+        public static int VIATALK2_PROTOCOL_VERSION = 2;
 
         /// <summary>
         /// Opens the link in the default browser; if that fails the link is shown in a message

@@ -95,8 +95,7 @@ namespace MideRia.Translate
                 return 0;
             // Earlier entries score higher: "en" gives 12 and "pt" gives 1. Unlisted codes all
             // share 0.
-            index = priorityLanguages.Count - index;
-            return index;
+            return priorityLanguages.Count - index;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -109,8 +108,7 @@ namespace MideRia.Translate
         {
             // Shallow copy. The PropertyChanged delegate is copied too, so the clone raises events
             // to the same subscribers.
-            LangModel obj = (LangModel)this.MemberwiseClone();
-            return obj;
+            return this.MemberwiseClone();
         }
     }
 }

@@ -35,8 +35,7 @@ namespace MideRia.Translate
 
 
         /// <summary>
-        /// Exit codes read from the helper in P_Exited. RESULT_SUCCEED also serves as the
-        /// millisecond count of the pause there, so changing it changes that delay too.
+        /// Exit codes read from the helper in P_Exited.
         /// </summary>
         public const int RESULT_SUCCEED = 1000;
         public const int RESULT_FAILED = 0;
@@ -727,7 +726,7 @@ namespace MideRia.Translate
                 }
 
                 // wait 1 second to let ttsservice fully initialize
-                System.Threading.Thread.Sleep(RESULT_SUCCEED);
+                System.Threading.Thread.Sleep(1000);
 
                 // notify UI front end restart TTS Service
                 if (TtsShowWindow != null)
