@@ -28,7 +28,7 @@ namespace MideRia
         private IntPtr _handle = IntPtr.Zero;
         private const int PARAGRAPH_SIZE_ZH = 20000;
         private const int PARAGRAPH_SIZE_EN = 4096;
-        private LLMTasks? lMTasksHelper;
+        private LLMTasks? llmTasks;
         private Queue<string> paragraphQueue;
         private List<string> resultParagraph;
         private AiEventArgs aiArgs;
@@ -93,12 +93,12 @@ namespace MideRia
             };
             // Report and WriteLog are passed in as callbacks. Report receives the streamed output
             // for each session.
-            lMTasksHelper = new LLMTasks(appInfo, curLang, Report, WriteLog, GlobalEvent.IsTestAPI);
+            llmTasks = new LLMTasks(appInfo, curLang, Report, WriteLog, GlobalEvent.IsTestAPI);
             WriteLog("AiTextbox loaded done.");
         }
 
         /// <summary>
-        /// Must run only after AiTextbox_OnLoaded has created lMTasksHelper, which needs a host
+        /// Must run only after AiTextbox_OnLoaded has created llmTasks, which needs a host
         /// window. The selection must lie inside FullText, or Substring throws.
         /// </summary>
         public void DoAiWork(AiEventArgs args)
@@ -226,12 +226,12 @@ namespace MideRia
             {
                 WriteLog("RewriteArticle() promptLanguage=" + promptLanguage);
                 // StyleId and AudienceId are cast to the enums without a range check.
-                lMTasksHelper!.RewriteArticle(input, promptLanguage, (RewriteStyle)aiArgs.StyleId, (RewriteAudience)aiArgs.AudienceId, aiArgs.UserPrompt);
+                llmTasks!.RewriteArticle(input, promptLanguage, (RewriteStyle)aiArgs.StyleId, (RewriteAudience)aiArgs.AudienceId, aiArgs.UserPrompt);
             }
             else
             {
                 WriteLog("ProofreadArticle() promptLanguage=" + promptLanguage);
-                lMTasksHelper!.ProofreadArticle(input, promptLanguage);
+                llmTasks!.ProofreadArticle(input, promptLanguage);
             }
         }
 
@@ -305,27 +305,27 @@ namespace MideRia
                     {
                         WriteLog("AI failded with error: " + message);
                         // zh-HK shares the zh-TW resources, and any other language gets en-US.
-                        CultureInfo culutre;
+                        CultureInfo culture;
                         switch (aiArgs.Language)
                         {
                             case "zh-TW":
                             case "zh-HK":
-                                culutre = new CultureInfo("zh-TW");
+                                culture = new CultureInfo("zh-TW");
                                 break;
                             case "zh-CN":
-                                culutre = new CultureInfo("zh-CN");
+                                culture = new CultureInfo("zh-CN");
                                 break;
                             case "ja":
-                                culutre = new CultureInfo("ja-JP");
+                                culture = new CultureInfo("ja-JP");
                                 break;
                             case "ko":
-                                culutre = new CultureInfo("ko-KR");
+                                culture = new CultureInfo("ko-KR");
                                 break;
                             default:
-                                culutre = new CultureInfo("en-US");
+                                culture = new CultureInfo("en-US");
                                 break;
                         }
-                        string strError = Properties.Resources.ResourceManager.GetString("MsgAiRejected", culutre) + Environment.NewLine + message;
+                        string strError = Properties.Resources.ResourceManager.GetString("MsgAiRejected", culture) + Environment.NewLine + message;
                         // No further queued chunks are started after a failure.
                         tbSource.IsEnabled = true;
                         IsAiWorking = false;
@@ -362,12 +362,12 @@ namespace MideRia
         /// </summary>
         public void UnInit()
         {
-            if (lMTasksHelper == null) return;
+            if (llmTasks == null) return;
             if (IsAiWorking)
             {
-                lMTasksHelper.StopCurrentWork();
+                llmTasks.StopCurrentWork();
             }
-            lMTasksHelper.Dispose();
+            llmTasks.Dispose();
         }
         
         #region TChat
@@ -377,7 +377,7 @@ namespace MideRia
         /// </summary>
         public async Task<AsyncRequestResponse> TChatTranslate(string input, string targetLangCode)
         {
-            if (lMTasksHelper == null)
+            if (llmTasks == null)
             {
                 return new AsyncRequestResponse { status = 400, data = null, message = Properties.Resources.MsgUnsupportedTranslation };
             }
@@ -385,7 +385,7 @@ namespace MideRia
             if (translateLanguage != null)
             {
                 WriteLog("TChatTranslate() target language=" + translateLanguage);
-                var result = await lMTasksHelper.Translate(input, translateLanguage.Value);
+                var result = await llmTasks.Translate(input, translateLanguage.Value);
                 WriteLog("TChatTranslate() result=" + result.status);
                 return result;
             }
@@ -398,7 +398,7 @@ namespace MideRia
         public string GetDebugUrl()
         {
             // Gives an empty string until the helper exists.
-            return lMTasksHelper?.CheckUrl() ?? string.Empty;
+            return llmTasks?.CheckUrl() ?? string.Empty;
         }
         #endregion
     }
