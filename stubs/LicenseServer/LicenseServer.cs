@@ -1,4 +1,4 @@
-// Stand-in for the vendor's licence server that 002_PPAIJRReg's Reg posts to (POST /Register/PPRManage.dll).
+// Stand-in for the vendor's licence server that PPAIJRReg's Reg posts to (POST /Register/PPRManage.dll).
 // It serves HTTP on 127.0.0.1 only, decodes each request body with PPMisc.EasyDecodeEx_Bin, records the
 // lines it read and ALWAYS refuses: "ng:-4" for a serial it was told is registered by another machine,
 // "ng:-21" for any other register, "ng" for a query. It never writes an accepting reply.
