@@ -29,11 +29,11 @@ namespace PPConvert
 
         private App() {
             string MutexName = "Sollano.Convert";
-            bool Flag;
-            // A named mutex keeps this to one running instance per machine session. Flag is false
-            // when another instance already owns it, so this one shuts down.
-            m_mutex = new Mutex(true, MutexName, out Flag);
-            if (!Flag)
+            bool createdNew;
+            // A named mutex keeps this to one running instance per machine session. createdNew is
+            // false when another instance already owns it, so this one shuts down.
+            m_mutex = new Mutex(true, MutexName, out createdNew);
+            if (!createdNew)
             {
                 Shutdown();
             }
@@ -42,46 +42,46 @@ namespace PPConvert
         {
             string logPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)
                 + "\\Sollano\\CynoNor8\\_debuginfo";
-            foreach (string uiLang in e.Args)
+            foreach (string arg in e.Args)
             {
                 // Backup Mode
-                if (uiLang.Contains("-BackUp"))
+                if (arg.Contains("-BackUp"))
                 {
                     m_IsBackupMode = true;                    
                 }
 
                 // Restore Mode
-                if (uiLang.Contains("-Restore"))
+                if (arg.Contains("-Restore"))
                 {
                     m_IsRestoreMode = true;                   
                 }
 
                 // Language
-                if (uiLang.Contains("-lang"))
+                if (arg.Contains("-lang"))
                 {                    
                     // The value follows "-lang" with no separator: "-langen" gives "en".
-                    strLang = uiLang.Substring(5);
+                    strLang = arg.Substring(5);
                 }
-                if (uiLang.Contains("-Convert7x"))
+                if (arg.Contains("-Convert7x"))
                 {
                     m_Is7x = true;
                 }
 
                 // Unlike the other switches, "-debug" must match the whole argument.
-                if (uiLang == "-debug")
+                if (arg == "-debug")
                 {
                     m_IsDebug = true;                    
                 }
 
-                if (uiLang.Contains("-style"))
+                if (arg.Contains("-style"))
                 {
-                    // "-styleppjr" gives "cynonor"; without the switch the default "cynonor" stays.
-                    m_strStyle = uiLang.Substring("-style".Length);
+                    // "-styleppjr" gives "ppjr"; without the switch the default "cynonor" stays.
+                    m_strStyle = arg.Substring("-style".Length);
                 }
 
-                if(uiLang.Contains("-cfgPath"))
+                if(arg.Contains("-cfgPath"))
                 {
-                    m_cfgPath = uiLang.Substring("-cfgPath".Length);
+                    m_cfgPath = arg.Substring("-cfgPath".Length);
                 }
 
             }
@@ -116,15 +116,15 @@ namespace PPConvert
             }
             else if (m_IsDebug)
             {
-                if (System.IO.Directory.Exists((string)logPath) == false)
+                if (System.IO.Directory.Exists(logPath) == false)
                 {                    
-                    System.IO.Directory.CreateDirectory((string)logPath);
+                    System.IO.Directory.CreateDirectory(logPath);
                 }
                 logPath += "\\_PPConvert.txt";
 
-                if (System.IO.File.Exists((string)logPath) == false)
+                if (System.IO.File.Exists(logPath) == false)
                 {                    
-                    System.IO.File.CreateText((string)logPath).Close();                   
+                    System.IO.File.CreateText(logPath).Close();                   
                 }
             }
 

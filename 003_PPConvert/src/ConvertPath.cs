@@ -355,14 +355,10 @@ namespace PPConvert
         /// </summary>
         public bool Check7xExist()
         {
-            string[] strSrcArry_AI = g_st7xConvet.strAI_rec.Split('*');
-            string[] strSrcArry_learn = g_st7xConvet.strLearn_lrn.Split('*');
-            string[] strSrcArry_User = g_st7xConvet.strUserPhrase_UserData.Split('*');
-
             string[][] strSrcArray = new string[3][];
-            strSrcArray[0] = strSrcArry_AI;
-            strSrcArray[1] = strSrcArry_learn;
-            strSrcArray[2] = strSrcArry_User;
+            strSrcArray[0] = g_st7xConvet.strAI_rec.Split('*');
+            strSrcArray[1] = g_st7xConvet.strLearn_lrn.Split('*');
+            strSrcArray[2] = g_st7xConvet.strUserPhrase_UserData.Split('*');
 
             foreach(var array in strSrcArray)
             {

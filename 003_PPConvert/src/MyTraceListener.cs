@@ -15,12 +15,12 @@ namespace PPConvert
         private string m_strlogPath;
         bool m_IsDebug;
 
-        public MyTraceListener(string str, bool IsDebug)
+        public MyTraceListener(string logPath, bool IsDebug)
         {
             if (!IsDebug)
                 return;
 
-            m_strlogPath = str;
+            m_strlogPath = logPath;
             
             // Creating the writer without append empties any old log at start-up.
             m_objTextWriter = new StreamWriter(m_strlogPath);
